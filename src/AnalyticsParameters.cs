@@ -34,11 +34,11 @@ public class GameAnalyticsParameters
     /// </summary>
     public void AddFirebaseParameters(Dictionary<string, string> parameters)
     {
-        parameters.Add("player_level", "" + game.Player.DataCache.ManagerLevel());
+        parameters.Add("player_level", "" + game.PlayerXp.PlayerLevel.Value);
     }
 
     public void AddFacebookParameters(Dictionary<string, object> parameters)
     {
-        parameters.Add("player_level", "" + game.Player.DataCache.ManagerLevel());
+        parameters.Add("player_level", "" + game.PlayerXp.PlayerLevel.Value);
     }
 }

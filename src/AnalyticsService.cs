@@ -9,7 +9,7 @@ using Firebase.Analytics;
 public class AnalyticsService : IInitializable
 {
     [Inject]
-    GameAnalyticsParameters globalParameters;
+    GlobalAnalyticsParameters globalParameters;
 
     [Inject]
     BaseData baseData;

@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
-using strange.extensions.command.impl;
-using strange.extensions.mediation.impl;
-using strange.extensions.context.impl;
 using UniRx;
 using Big;
 using UnityEngine.Networking;
 using Zenject;
 using Facebook.Unity;
-using Security;
 using Firebase.Analytics;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Assets;
 using UnityEngine;
 using System.Linq;
 using UniRx;

@@ -46,10 +46,10 @@ public class DailyLoginService : IInitializable
 
     public Subject<string> FailedToSyncMessage = new Subject<string>();
 
-    public ReactiveProperty<DateTime> CurrentDateTime = new ReactiveProperty<DateTime>(Observable.Never<DateTime>());
+    public ReactiveProperty<DateTime> CurrentDateTime = Observable.Never<DateTime>().ToReactiveProperty();
     public Subject<DailyRewardNotificationData> DailyClaimed = new Subject<DailyRewardNotificationData>();
-    public ReactiveProperty<DailyLoginBonusItem> CurrentSelected = new ReactiveProperty<DailyLoginBonusItem>(Observable.Never<DailyLoginBonusItem>());
-    public ReactiveProperty<DateTime> ClaimedDateTime = new ReactiveProperty<DateTime>(Observable.Never<DateTime>());
+    public ReactiveProperty<DailyLoginBonusItem> CurrentSelected = Observable.Never<DailyLoginBonusItem>().ToReactiveProperty();
+    public ReactiveProperty<DateTime> ClaimedDateTime = Observable.Never<DateTime>().ToReactiveProperty();
     public ReactiveProperty<bool> BuyCropAvailable = new ReactiveProperty<bool>();
     public ReactiveProperty<string> BuyCropName = new ReactiveProperty<string>(string.Empty);
     public ReactiveProperty<bool> ClaimAvailable = new ReactiveProperty<bool>();

@@ -162,7 +162,7 @@ public class DailyLoginUIManager : MonoBehaviour {
 				daily.UpdateTimeFromServer ();
 			}
 		}
-		else if(daily.TimeSyncStatus.Value == DailyLoginService.SyncStatus.Fail || daily.TimeSyncStatus.Value == DailyLoginService.SyncStatus.None)
+		else if(daily.TimeSyncStatus.Value == DailyLoginService.SyncStatus.Fail || daily.TimeSyncStatus.Value == DailyLoginService.SyncStatus.NotSynced)
 		{
 			daily.UpdateTimeFromServer ();
 		}

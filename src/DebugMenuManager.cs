@@ -8,9 +8,7 @@ using System.IO;
 using Big;
 using Facebook.Unity;
 using JetBrains.Annotations;
-using ModestTree;
 using UniRx;
-using Security;
 using Debug = UnityEngine.Debug;
 
 /// <summary>
@@ -75,7 +73,7 @@ public class DebugMenuManager : MonoBehaviour
     adnetworkIndex.Where(i => i >= 0 && i < adService.providers.Count)
       .SelectMany(i => adService.providers[i]
         .AdsReady()
-        .Select(r => new UniRx.Tuple<AdNetwork, bool>(adService.providers[i].GetId(), r))
+        .Select(r => new Tuple<AdNetwork, bool>(adService.providers[i].GetId(), r))
         .TakeUntil(networkChanged))
       .Subscribe(r =>
       {
@@ -362,7 +360,7 @@ public class DebugMenuManager : MonoBehaviour
     FriendFarmer friendFarmer = new FriendFarmer(counter.ToString(), "Farmer " + counter, true);
 
     // Requires a plot keyed "Carrots" to exist in game.Plots.
-    game.AddFriendFarmer(friendFarmer, game.Plots["Carrots"].GetComponent<PlotManager>());
+    game.AddFriendFarmer(friendFarmer, game.Plots["Carrots"].GetComponent<PlotManager>(), false);
   }
 
   public void AddDayToDailyLoginReward ()

@@ -1,9 +1,6 @@
 using UnityEngine;
-using FMetrixUnity;
 using Facebook.Unity;
 
-using VoxelBusters.NativePlugins;
-using SimpleFirebaseUnity;
 using UniRx;
 using Zenject;
 

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
  using UniRx;
- using UniRx.Components;
  using Zenject;
 
 

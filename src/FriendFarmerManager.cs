@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using UniRx;
-using UniRx.Components;
 using Zenject;
 
 /// <summary>

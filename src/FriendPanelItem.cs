@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using System.Linq;
 using System;
 using UniRx;
-using UniRx.Components;
 using Zenject;
 
 	/// <summary>

@@ -964,16 +964,3 @@ public enum CurrencyType {
     Gem
 }
 
-public struct FundsSpent {
-    public BigDouble price;
-    public CurrencyType c;
-    public string spendType;
-    public string spendDetail;
-}
-
-public struct FundsGained {
-    public BigDouble funds;
-    public CurrencyType c;
-    public string incomeType;
-    public string incomeDetail;
-}

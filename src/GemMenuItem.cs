@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using JalsaRo;
 using UniRx;
 using System.Linq;
 

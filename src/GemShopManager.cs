@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UniRx;
 using Newtonsoft.Json;
-using JalsaRo;
 using Zenject;
 using Big;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Zenject;
-using CodeStage.AntiCheat.ObscuredTypes;
 using UniRx;
 using UnityEngine.UI;
 using System;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Gu = GenericUtils;
 
 public class NotificationItem : MonoBehaviour {
     public Text NotificationText;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Gu = GenericUtils;
 
 public class NotificationItemPlant : MonoBehaviour {
     public Text NotificationText;

@@ -1,6 +1,4 @@
 using System;
-using ModestTree;
-using Security;
 using UnityEngine;
 using Zenject;
 using UniRx;

@@ -30,7 +30,7 @@ public class PlayerGoals : IInitializable {
 	private Dictionary<string, PlayerGoalData> Items;
 	public const int megagoalStepsForReward = 9;
 
-	private List<UniRx.Tuple<Range<int>, string>> m_goalRandomizer = new List<UniRx.Tuple<Range<int>, string>>();
+	private List<Tuple<Range<int>, string>> m_goalRandomizer = new List<Tuple<Range<int>, string>>();
 	public static System.Random rnd = new System.Random();
 
 	public static Dictionary<int, PlayerGoalState> JSONToPlayerGoalStates(JSONObject obj){
@@ -290,7 +290,7 @@ public class PlayerGoals : IInitializable {
 			
 			var randomRange = new Range<int>{Minimum = weightMin, Maximum = weightMax};
 			
-			m_goalRandomizer.Add(new UniRx.Tuple<Range<int>, string>(randomRange, data.id));
+			m_goalRandomizer.Add(new Tuple<Range<int>, string>(randomRange, data.id));
 		}
 
 		//get the highest number and pick a random pick from that range

@@ -1,13 +1,11 @@
 using System;
 using System.Linq;
 using Big;
-using libCardLevelUp;
-using Maths;
 using RX;
 using UniRx;
+using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using Zenject;
 
 public class PlotManager : MonoBehaviour

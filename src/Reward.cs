@@ -1,6 +1,5 @@
 using System;
 using Big;
-using Karamem0.AV.DynamicText;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

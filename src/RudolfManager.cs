@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Big;
-using Platform;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

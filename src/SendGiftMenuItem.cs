@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Big;
-using Platform;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

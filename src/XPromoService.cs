@@ -1,7 +1,6 @@
 using Zenject;
 using UniRx;
 using System;
-using UniRx.Async;
 using UnityEngine;
 
 public class XPromoService

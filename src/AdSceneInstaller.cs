@@ -11,7 +11,7 @@ public class AdSceneInstaller : AbstractDependencyInstaller {
 		PlotDatas plotDatas = PlotDatas.parse ();
 		Container.Bind<PlotDatas> ().FromInstance (plotDatas);
 
-		bindSingle<TimeService> ();
+		bindSingle<UnbiasedTimeService> ();
 		bindEncryptor ();
 		bindSingle<PlayerDataLoader> ();
 
@@ -23,7 +23,7 @@ public class AdSceneInstaller : AbstractDependencyInstaller {
 		// saveload is created outside the container, so it is injected by hand. Everything it uses
 		// must be bound above, before Load runs.
 		Container.Inject (saveload);
-		PlayerData player = saveload.Load ();
+		PlayerData player = (PlayerData)saveload.Load ();
 
 		bindPlayerData (player);
 

@@ -3,7 +3,6 @@ using Big;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
-using UniExt;
 using UniRx;
 using Zenject;
 

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Big;
 using UniRx;
 using Zenject;
-using UniExt;
 
 
 /// <summary>

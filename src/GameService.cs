@@ -961,6 +961,8 @@ public class GameService : IInitializable
 public enum CurrencyType {
     Coin,
     Seed,
-    Gem
+    Gem,
+    Gacha,
+    Exp
 }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using Zenject;
 using UniRx;
-using UnityEngine.Advertisements;
 
 public class InitializerInstaller : AbstractDependencyInstaller
 {

@@ -1,0 +1,9 @@
+/// <summary>
+/// How gifts were opened.
+/// </summary>
+public enum GiftOpenType
+{
+    None,
+    OpenAll,
+    OpenOne
+}

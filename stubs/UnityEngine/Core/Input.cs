@@ -1,0 +1,28 @@
+// Part of the engine stand-in (UnityEngine): input; keys are delivered by the host (EngineHost.PressKey), no touches.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public struct Touch
+    {
+        public Vector2 position { get; set; }
+        public TouchPhase phase { get; set; }
+        public float pressure { get; set; }
+        public float maximumPossiblePressure { get; set; }
+    }
+
+    public static class Input
+    {
+        // Keys pressed during the current frame.
+        internal static readonly HashSet<KeyCode> keysThisFrame = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> keysNextFrame = new HashSet<KeyCode>();
+
+        public static bool GetKeyDown(KeyCode key) => keysThisFrame.Contains(key);
+
+        public static bool GetKeyUp(KeyCode key) => keysThisFrame.Contains(key);
+
+        public static int touchCount => 0;
+
+        public static Touch GetTouch(int index) => throw new System.ArgumentException("Index out of bounds.");
+    }
+}

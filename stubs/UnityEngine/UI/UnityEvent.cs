@@ -1,0 +1,83 @@
+// Part of the engine stand-in (UnityEngine.Events): the events the UI components fire, and their listener delegates.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+
+    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
+
+    // Listeners are called in the order they were added; one added or removed during Invoke takes effect on the next Invoke.
+    public abstract class UnityEventBase<TAction> where TAction : Delegate
+    {
+        readonly List<TAction> listeners = new List<TAction>();
+
+        public void AddListener(TAction call) => listeners.Add(call);
+
+        public void RemoveListener(TAction call) => listeners.Remove(call);
+
+        protected TAction[] Listeners() => listeners.ToArray();
+    }
+
+    public class UnityEvent : UnityEventBase<UnityAction>
+    {
+        public void Invoke()
+        {
+            foreach (UnityAction call in Listeners())
+            {
+                call();
+            }
+        }
+    }
+
+    public class UnityEvent<T0> : UnityEventBase<UnityAction<T0>>
+    {
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> call in Listeners())
+            {
+                call(arg0);
+            }
+        }
+    }
+
+    public class UnityEvent<T0, T1> : UnityEventBase<UnityAction<T0, T1>>
+    {
+        public void Invoke(T0 arg0, T1 arg1)
+        {
+            foreach (UnityAction<T0, T1> call in Listeners())
+            {
+                call(arg0, arg1);
+            }
+        }
+    }
+
+    public class UnityEvent<T0, T1, T2> : UnityEventBase<UnityAction<T0, T1, T2>>
+    {
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
+        {
+            foreach (UnityAction<T0, T1, T2> call in Listeners())
+            {
+                call(arg0, arg1, arg2);
+            }
+        }
+    }
+
+    public class UnityEvent<T0, T1, T2, T3> : UnityEventBase<UnityAction<T0, T1, T2, T3>>
+    {
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
+        {
+            foreach (UnityAction<T0, T1, T2, T3> call in Listeners())
+            {
+                call(arg0, arg1, arg2, arg3);
+            }
+        }
+    }
+}

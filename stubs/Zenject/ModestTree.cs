@@ -1,0 +1,7 @@
+// Stand-in for Zenject's helper namespace (ModestTree), which the game imports and uses nothing from.
+namespace ModestTree
+{
+    internal static class Namespace
+    {
+    }
+}

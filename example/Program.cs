@@ -4,6 +4,7 @@
 //   frames N                  run N frames
 //   press Type.Method [arg]   what a button's on-click target does: call that public method of the
 //                             scene's component
+//   tap /path/to/object       a finger's tap on that object (pointer down, up and click)
 //   key Escape                a key press
 //   pause / resume            the application is paused / resumed
 //   show                      print every active Text of the scene (the screen)
@@ -50,6 +51,18 @@ static class Program
                     break;
                 case "press":
                     Press(words[1], words.Length > 2 ? words[2] : null);
+                    EngineHost.RunFrames(1);
+                    break;
+                case "tap":
+                    var target = GameObject.Find(words[1]);
+                    if (target == null)
+                    {
+                        Console.WriteLine("no active object " + words[1]);
+                        break;
+                    }
+                    UnityEngine.EventSystems.PointerInput.Down(target);
+                    UnityEngine.EventSystems.PointerInput.Up(target);
+                    UnityEngine.EventSystems.PointerInput.Click(target);
                     EngineHost.RunFrames(1);
                     break;
                 case "key":

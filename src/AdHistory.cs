@@ -8,7 +8,7 @@ public class AdHistory
     /// <summary>
     /// Only ads of the last day count; older entries are dropped when the save is written.
     /// </summary>
-    public static readonly TimeSpan WINDOW = TimeSpan.FromHours(24);
+    static readonly TimeSpan WINDOW = TimeSpan.FromHours(24);
 
     public AdPlacement placement;
     // UTC ticks of the time the ad was watched.

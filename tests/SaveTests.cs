@@ -21,6 +21,11 @@ public class SaveTests : IDisposable
     public SaveTests()
     {
         EngineHost.Reset();
+        // UniRx keeps its dispatcher in a static; after a reset it may still hold the destroyed one.
+        if (!MainThreadDispatcher.IsInitialized)
+        {
+            new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
+        }
         EngineHost.FixedDeltaTime = 1f;
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
         new UnbiasedTimeService().SyncFromServerTime(DateTime.UtcNow.Ticks);

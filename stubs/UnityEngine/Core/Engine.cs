@@ -35,20 +35,10 @@ namespace UnityEngine
         static int suspended;
 
         static Stopwatch clock = Stopwatch.StartNew();
-        static double simulatedRealtime;
         static double lastFrameSeconds = -1;
 
         internal static string sceneName;
         internal static bool quitRequested;
-
-        internal static float RealtimeSinceStartup
-        {
-            get
-            {
-                float? fixedDelta = EngineHost.FixedDeltaTime;
-                return fixedDelta.HasValue && fixedDelta.Value > 0f ? (float)simulatedRealtime : (float)clock.Elapsed.TotalSeconds;
-            }
-        }
 
         internal static double ClockSeconds => clock.Elapsed.TotalSeconds;
 
@@ -64,7 +54,7 @@ namespace UnityEngine
             List<GameObject> live = new List<GameObject>(objects.Count);
             foreach (GameObject go in objects)
             {
-                if (!go.destroyed)
+                if (!go.destroyed && !go.dying)
                 {
                     live.Add(go);
                 }
@@ -87,7 +77,7 @@ namespace UnityEngine
                 }
                 foreach (Component c in go.components.ToArray())
                 {
-                    if (type.IsInstanceOfType(c) && !c.destroyed)
+                    if (type.IsInstanceOfType(c) && !c.destroyed && !c.dying)
                     {
                         yield return c;
                     }
@@ -381,7 +371,6 @@ namespace UnityEngine
                 dt = lastFrameSeconds < 0 ? 1f / Math.Max(1, EngineHost.FrameRate) : (float)Math.Min(now - lastFrameSeconds, 1.0 / 3.0);
             }
             lastFrameSeconds = now;
-            simulatedRealtime += dt;
             Time.frameCount++;
             Time.unscaledDeltaTime = dt;
             Time.unscaledTime += dt;
@@ -440,25 +429,6 @@ namespace UnityEngine
             coroutines.Add(c);
             Step(c);
             return c;
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine routine)
-        {
-            if (routine != null && routine.owner == owner)
-            {
-                Finish(routine);
-            }
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in coroutines.ToArray())
-            {
-                if (c.owner == owner && c.routine == routine)
-                {
-                    Finish(c);
-                }
-            }
         }
 
         internal static void StopAllCoroutines(MonoBehaviour owner)
@@ -646,6 +616,7 @@ namespace UnityEngine
                     Debug.LogError("Can't destroy Transform component of '" + obj.name + "'. If you want to destroy the game object, please call 'Destroy' on the game object instead.");
                     break;
                 case Component c:
+                    c.dying = true;
                     if (c is MonoBehaviour mb)
                     {
                         Disable(mb);
@@ -666,6 +637,7 @@ namespace UnityEngine
 
         static void DestroyGameObject(GameObject go)
         {
+            MarkDying(go);
             List<MonoBehaviour> scripts = BehavioursBelow(go);
             foreach (MonoBehaviour b in scripts)
             {
@@ -692,6 +664,19 @@ namespace UnityEngine
             objects.RemoveAll(o => o.destroyed);
         }
 
+        static void MarkDying(GameObject go)
+        {
+            go.dying = true;
+            foreach (Component c in go.components)
+            {
+                c.dying = true;
+            }
+            foreach (Transform child in go.transform.children)
+            {
+                MarkDying(child.gameObject);
+            }
+        }
+
         static void MarkDestroyed(GameObject go)
         {
             go.destroyed = true;
@@ -707,7 +692,7 @@ namespace UnityEngine
 
         // ---- cloning ----
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        internal static Object Instantiate(Object original, Vector3? position, Quaternion? rotation)
         {
             if (original == null)
             {
@@ -718,13 +703,12 @@ namespace UnityEngine
             {
                 return original.CloneAsset();
             }
-            bool template = parent != null && parent.gameObject.isTemplate;
             Dictionary<Object, Object> clones = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             GameObject root;
             suspended++;
             try
             {
-                root = CloneTree(source, template, clones);
+                root = CloneTree(source, false, clones);
                 root.name = source.name + "(Clone)";
                 root.transform.m_LocalPosition = source.transform.position;
                 root.transform.m_LocalRotation = source.transform.rotation;
@@ -735,10 +719,6 @@ namespace UnityEngine
                     {
                         Serialization.CopyFields(from, (Component)pair.Value, clones);
                     }
-                }
-                if (parent != null)
-                {
-                    root.transform.SetParent(parent, worldPositionStays);
                 }
                 if (position.HasValue)
                 {
@@ -908,7 +888,6 @@ namespace UnityEngine
             Input.keysNextFrame.Clear();
             Time.Reset();
             clock = Stopwatch.StartNew();
-            simulatedRealtime = 0;
             lastFrameSeconds = -1;
         }
     }

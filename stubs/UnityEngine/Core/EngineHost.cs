@@ -55,7 +55,7 @@ namespace UnityEngine
         // OnApplicationQuit to every active script, then every object is destroyed.
         public static void Quit() => Engine.Quit();
 
-        // Input.GetKeyDown/GetKeyUp(key) are true during the next frame.
+        // Input.GetKeyUp(key) is true during the next frame.
         public static void PressKey(KeyCode key) => Input.keysNextFrame.Add(key);
 
         // Every object of the loaded scene, those kept by DontDestroyOnLoad included.

@@ -44,8 +44,6 @@ namespace UnityEngine
 
         public Transform transform => (Transform)components[0];
 
-        public GameObject gameObject => this;
-
         public bool activeSelf => m_Active;
 
         public bool activeInHierarchy
@@ -136,19 +134,6 @@ namespace UnityEngine
             {
                 CollectInChildren(child.gameObject, includeInactive, found);
             }
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; (object)t != null; t = t.parent)
-            {
-                T found = t.gameObject.GetComponent<T>();
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return default(T);
         }
 
         // A name, or a path "a/b/c" from a root ("/a/b" for a root named a); active objects only.

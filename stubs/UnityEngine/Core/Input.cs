@@ -1,14 +1,14 @@
-// Part of the engine stand-in (UnityEngine): input; keys are delivered by the host (EngineHost.PressKey), no touches.
+// Part of the engine stand-in (UnityEngine): input; keys come from the host (EngineHost.PressKey); no touches.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public struct Touch
     {
-        public Vector2 position { get; set; }
-        public TouchPhase phase { get; set; }
-        public float pressure { get; set; }
-        public float maximumPossiblePressure { get; set; }
+        public Vector2 position { get; }
+        public TouchPhase phase { get; }
+        public float pressure { get; }
+        public float maximumPossiblePressure { get; }
     }
 
     public static class Input
@@ -16,8 +16,6 @@ namespace UnityEngine
         // Keys pressed during the current frame.
         internal static readonly HashSet<KeyCode> keysThisFrame = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> keysNextFrame = new HashSet<KeyCode>();
-
-        public static bool GetKeyDown(KeyCode key) => keysThisFrame.Contains(key);
 
         public static bool GetKeyUp(KeyCode key) => keysThisFrame.Contains(key);
 

@@ -12,6 +12,9 @@ namespace UnityEngine
         string m_Name = "";
         internal bool destroyed;
 
+        // Being destroyed: its OnDisable/OnDestroy run, and the Find calls no longer see it.
+        internal bool dying;
+
         public string name
         {
             get => NameHolder.m_Name;
@@ -52,42 +55,11 @@ namespace UnityEngine
 
         public static implicit operator bool(Object o) => o != null;
 
-        public static Object Instantiate(Object original) => Engine.Instantiate(original, null, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent) => Engine.Instantiate(original, parent, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Engine.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Engine.Instantiate(original, null, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Engine.Instantiate(original, parent, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Instantiate(original, null, false, null, null);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Instantiate(original, parent, false, null, null);
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Engine.Instantiate(original, parent, worldPositionStays, null, null);
-        }
+        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Instantiate(original, null, null);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            return (T)Engine.Instantiate(original, null, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Engine.Instantiate(original, parent, true, position, rotation);
+            return (T)Engine.Instantiate(original, position, rotation);
         }
 
         public static void Destroy(Object obj) => Engine.Destroy(obj, 0f);

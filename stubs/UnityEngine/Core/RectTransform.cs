@@ -17,12 +17,6 @@ namespace UnityEngine
             set => localPosition = value;
         }
 
-        public Vector2 anchoredPosition
-        {
-            get => localPosition;
-            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-        }
-
         public Vector2 sizeDelta
         {
             get => m_SizeDelta;

@@ -10,10 +10,8 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float fixedTime => time;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeSinceLevelLoad => time - levelLoadTime;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => Engine.RealtimeSinceStartup;
 
         internal static float levelLoadTime;
 

@@ -121,8 +121,6 @@ namespace UnityEngine
 
         public Transform GetChild(int index) => children[index];
 
-        public int GetSiblingIndex() => (object)m_Parent == null ? 0 : m_Parent.children.IndexOf(this);
-
         public void SetSiblingIndex(int index)
         {
             if ((object)m_Parent == null)
@@ -135,8 +133,6 @@ namespace UnityEngine
         }
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         // A child by name, or a path "a/b/c" below this transform; inactive children included.
         public Transform Find(string n)

@@ -1,11 +1,12 @@
 // Part of the engine stand-in (UnityEngine): WWW, a real HTTP request (GET, or POST when there is data to send) made on
-// a background task; a coroutine waits on it until isDone. An HTTP error status gives error "<code> <reason>" and the
+// a background task (a file:// URL is read from disk); a coroutine waits on it until isDone. An HTTP error status gives error "<code> <reason>" and the
 // response body as text, as the engine does.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
+using System.IO;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -81,6 +82,13 @@ namespace UnityEngine
         {
             try
             {
+                if (url.StartsWith("file://"))
+                {
+                    m_Bytes = await File.ReadAllBytesAsync(new Uri(url).LocalPath, cancel.Token);
+                    m_Headers = new Dictionary<string, string>();
+                    m_IsDone = true;
+                    return;
+                }
                 HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
                 if (postData != null)
                 {

@@ -8,9 +8,6 @@ using UnityEngine;
 using Xunit;
 using Zenject;
 
-// The engine, the persistent folder and the time offset are process-wide: no test runs beside another.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 // Save, load, time and cloud save, through the loading scene's own InitializerInstaller, the main
 // scene's PlayerDataFactory and AutoSaver, and the server stand-in.
 public class SaveTests : IDisposable

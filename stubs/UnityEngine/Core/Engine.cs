@@ -708,7 +708,7 @@ namespace UnityEngine
             suspended++;
             try
             {
-                root = CloneTree(source, false, clones);
+                root = CloneTree(source, clones);
                 root.name = source.name + "(Clone)";
                 root.transform.m_LocalPosition = source.transform.position;
                 root.transform.m_LocalRotation = source.transform.rotation;
@@ -743,9 +743,9 @@ namespace UnityEngine
             return clones[original];
         }
 
-        static GameObject CloneTree(GameObject source, bool template, Dictionary<Object, Object> clones)
+        static GameObject CloneTree(GameObject source, Dictionary<Object, Object> clones)
         {
-            GameObject go = new GameObject(source.name, template);
+            GameObject go = new GameObject(source.name);
             go.m_Active = source.m_Active;
             if (source.transform is RectTransform sourceRect)
             {
@@ -774,7 +774,7 @@ namespace UnityEngine
             }
             foreach (Transform child in source.transform.children)
             {
-                GameObject childCopy = CloneTree(child.gameObject, template, clones);
+                GameObject childCopy = CloneTree(child.gameObject, clones);
                 childCopy.transform.m_Parent = go.transform;
                 go.transform.children.Add(childCopy.transform);
             }

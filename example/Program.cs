@@ -22,11 +22,14 @@ static class Program
     {
         var server = new GameServer.CloudServer(0);
         server.Start();
+        // The settings as a previous run's remote config left them in the game's cache, and as this
+        // run's remote config gives them.
+        string settings = "{\"CloudSyncUrl\":\"" + server.Url + "\",\"TimeServiceUrl\":\"" + server.Url + "time\"}";
+        new StringCache().Cache("Settings", settings);
         if (Environment.GetEnvironmentVariable("FIREBASE_REMOTE_CONFIG_FILE") == null)
         {
             string config = Path.Combine(Path.GetTempPath(), "game-remote-config.json");
-            File.WriteAllText(config, "{\"settings\":{\"Settings\":{\"CloudSyncUrl\":\"" + server.Url
-                + "\",\"TimeServiceUrl\":\"" + server.Url + "time\"}}}");
+            File.WriteAllText(config, "{\"settings\":{\"Settings\":" + settings + "}}");
             Environment.SetEnvironmentVariable("FIREBASE_REMOTE_CONFIG_FILE", config);
         }
 

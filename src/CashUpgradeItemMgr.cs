@@ -39,8 +39,9 @@ public class CashUpgradeItemMgr : MonoBehaviour
 
     void Awake()
     {
-        // Depends on this exact hierarchy path existing in the HUD when the item is awakened.
-        m_dangerousSeedsPopupMgr = GameObject.Find("HUD/SafeAreaPanel/menus/seedPurchaseConfirmation").GetComponent<DangerousSeedsPopupMgr>();
+        // Depends on this exact hierarchy path existing in the HUD when the item is awakened; the
+        // popup itself may be closed (inactive), so it is looked up below the active panel.
+        m_dangerousSeedsPopupMgr = GameObject.Find("HUD/SafeAreaPanel").transform.Find("menus/seedPurchaseConfirmation").GetComponent<DangerousSeedsPopupMgr>();
     }
 
     public void Init(UpgradeItem item)

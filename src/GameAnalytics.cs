@@ -222,6 +222,7 @@ public class GameAnalytics : IInitializable
 			.AddTo(root);
 
 		game.FriendFarmerAdded
+			.Skip(1)
 			.Subscribe(_ => analytics.trackEvent("Friend_Invited",
 											new Dictionary<string, string>
 											{

@@ -676,11 +676,12 @@ public class GameService : IInitializable
             Plots [cropName] = newPlot;
 
             int pos = newPlotData.FarmPosition;
-            // CurrentPlotNames is only updated when it already covers this position. When the farm
-            // is running on default names, the change is not recorded there.
-            if (Player.CurrentPlotNames.Count > pos - 1) {
-                Player.CurrentPlotNames[pos - 1] = cropName;
-            } 
+            // While the farm runs on default names, the positions up to this one are recorded
+            // first, so the chosen crop stays at its position when the farm is loaded again.
+            while (Player.CurrentPlotNames.Count < pos) {
+                Player.CurrentPlotNames.Add(getPlotName(Player.CurrentPlotNames.Count + 1));
+            }
+            Player.CurrentPlotNames[pos - 1] = cropName;
 
             newPlotManager.Unlock();
             newPlotManager.ActivateFarm();

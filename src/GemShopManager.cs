@@ -68,8 +68,9 @@ public class GemShopManager : IInitializable {
     //This method finds and references the popup elements
     public void Initialize() {
         // These lookups go by scene path and object name. They return null if the HUD or
-        // GachaBoxManager is not in the scene yet, and GetComponent then throws.
-        m_DSPM = GameObject.Find("HUD/SafeAreaPanel/menus/seedPurchaseConfirmation")
+        // GachaBoxManager is not in the scene yet, and GetComponent then throws. The seeds popup
+        // is closed (inactive) at start, so it is looked up below the active panel.
+        m_DSPM = GameObject.Find("HUD/SafeAreaPanel").transform.Find("menus/seedPurchaseConfirmation")
                          .GetComponent<DangerousSeedsPopupMgr>();
         m_gm = GameObject.Find("GachaBoxManager").GetComponent<GachaBoxManager>();
     }

@@ -5,7 +5,7 @@ using Zenject;
 /// <summary>
 /// Texts from the "strings" table: a header row "key" followed by one column per language name,
 /// then one row per key. The player's Language picks the column; no language, or one the table
-/// lacks, gives English.
+/// lacks, gives English, as does a key without a text in that language.
 /// </summary>
 public class LocalizationService
 {
@@ -37,7 +37,8 @@ public class LocalizationService
         {
             throw new KeyNotFoundException("No text for key " + key);
         }
-        string text = row[column()];
+        int col = column();
+        string text = col < row.Length && row[col] != string.Empty ? row[col] : row[languages.IndexOf(DEFAULT_LANGUAGE)];
         // Without args the text is given as written, so a text with a {0} place still shows.
         return args.Length == 0 ? text : string.Format(text, args);
     }

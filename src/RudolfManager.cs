@@ -64,6 +64,7 @@ public class RudolfManager : MonoBehaviour
 		// A seasonal piece is offered only when the session check passes, the cooldown has run
 		// out, and at least nine plots have been unlocked.
 		sessionStart.CanGiveGachaGift
+			.Where( canGive => canGive)
 			.Where( _ => NextPieceAvailable.Value)
 			.Where( _ => game.Player.MostPlotsUnlocked.Value >= 9)
 			.Subscribe( _ =>

@@ -55,7 +55,8 @@ public class SaveLoad
             }
         }
         Debuggable.debug(this, "No readable save, starting a new player.");
-        return converter.Create();
+        // A new player gets every field's default, as a save holding only its id would.
+        return JSONToBaseData(new JSONObject(JSONObject.Type.OBJECT));
     }
 
     /// <summary>

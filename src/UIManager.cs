@@ -49,6 +49,12 @@ public class UIManager : MonoBehaviour
 
 	public GameObject UpgradePanelItem;
     public Transform UpgradePanelTransform;
+    public GameObject CashUpgradeItem;
+    public GameObject UpgradeContainer;
+    public GameObject QuickUpgradeItem;
+    public GameObject SeedUpgradeContainer;
+    public GameObject QuickSeedUpgradeItem;
+    public int UpgradesShown;
 	public GameObject ImprovementsButton;
 	public GameObject ShoeboxButton;
 	public GameObject FriendFarmerButtons;
@@ -379,6 +385,9 @@ public class UIManager : MonoBehaviour
 		MakeUpgradePanelObject(item.Key, PM);
 	}
 
+	MakeUpgradeList(game.CashUpgradesForCurrentFarm, game.Player.CashUpgradeItems, UpgradeContainer, QuickUpgradeItem);
+	MakeUpgradeList(game.SeedUpgradesForCurrentFarm, game.Player.SeedUpgradeItems, SeedUpgradeContainer, QuickSeedUpgradeItem);
+
 	// A purchase in progress blocks the HUD buttons and the back button until the service reports
 	// false.
 	IAPs.PurchaseInProgress.Where(inprogress => inprogress == true).Subscribe(_ => OpenBlockingLoadingPopUp()).AddTo(this);
@@ -681,6 +690,23 @@ public class UIManager : MonoBehaviour
 	}
 
 	//plot upgrade panels
+	/// <summary>
+	/// An upgrade list and its quick-buy slot: the farm's upgrades, to which a plot that unlocks
+	/// adds its own at their place by price.
+	/// </summary>
+	void MakeUpgradeList(Func<List<UpgradeItem>> farmUpgrades, ReactiveCollection<UpgradeItem> owned, GameObject container, GameObject quickSlot)
+	{
+		var upgrades = new ReactiveCollection<UpgradeItem>(farmUpgrades());
+		var list = new UpgradeDelegate { instantiator = instantiator, root = gameObject, UpgradeItems = owned, AllUpgrades = upgrades,
+			CashUpgradeItem = CashUpgradeItem, UpgradeContainer = container, QuickUpgradeItem = quickSlot, UpgradesShown = UpgradesShown };
+		list.Initialize();
+		game.UnlockedPlots.ObserveAdd().Subscribe(_ => {
+			var all = farmUpgrades();
+			all.Except(upgrades).ToList().ForEach(itm => upgrades.Insert(all.IndexOf(itm), itm));
+			list.CheckQuickUpgradeItem();
+		}).AddTo(this);
+	}
+
 	public void MakeUpgradePanelObject(string name, PlotManager pm)
     {
         GameObject go = instantiator.Instantiate(UpgradePanelItem);

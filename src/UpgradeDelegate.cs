@@ -80,7 +80,8 @@ class UpgradeDelegate : IInitializable
 
 	/// <summary>
 	/// Only an upgrade that lands inside the shown window gets a row. SetSiblingIndex puts it at
-	/// its place in that window instead of at the end.
+	/// its place in that window instead of at the end, and the row it pushes out of the window
+	/// leaves, so the rows stay the window that the purchase handler above extends.
 	/// </summary>
 	private void CheckUpgradeItemForUnlockedPlot(UpgradeItem itm)
 	{
@@ -90,6 +91,11 @@ class UpgradeDelegate : IInitializable
 			if (level.id == itm.id) {
 				var upgradeGameObject = createListUpgradeItem (itm);
 				upgradeGameObject.transform.SetSiblingIndex (i);
+			}
+		}
+		foreach (Transform row in UpgradeContainer.transform) {
+			if (!upgrades.Exists (level => row.name == "UpgradeItem_" + level.id)) {
+				row.gameObject.DestroyAndNotify ();
 			}
 		}
 	}

@@ -23,6 +23,8 @@ public sealed class MainScene : IDisposable
     {
         EngineHost.Reset();
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", Dir);
+        // The server time offset is static too: each scene starts with the device's clock.
+        new UnbiasedTimeService().SyncFromServerTime(DateTime.UtcNow.Ticks);
         if (!MainThreadDispatcher.IsInitialized)
         {
             new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
@@ -100,6 +102,9 @@ public sealed class MainScene : IDisposable
     public void Dispose()
     {
         EngineHost.Reset();
+        // The Facebook stand-in keeps its session and graph in statics: the next scene starts logged out.
+        Facebook.Unity.FB.LogOut();
+        Facebook.Unity.FB.Graph = null;
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", null);
         try
         {

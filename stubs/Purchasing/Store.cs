@@ -1,7 +1,8 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): the store. UnityPurchasing.Initialize hands the
 // listener a store that holds the products the game's builder added (from the game's own
 // catalogue). A purchase answers unpaid (OnPurchaseFailed with PaymentDeclined) unless a test has
-// set StandInStore.PayNextPurchases; restoring finds nothing bought. Callbacks are called at once.
+// set StandInStore.PayNextPurchases; restoring hands the listener again the non-consumables paid
+// for in this run, as a store restores what the player owns. Callbacks are called at once.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -128,6 +129,10 @@ namespace UnityEngine.Purchasing
 
         public void RestoreTransactions(Action<bool> callback)
         {
+            foreach (Product product in products.all.Where(p => p.hasReceipt && p.definition.type == ProductType.NonConsumable))
+            {
+                listener.ProcessPurchase(new PurchaseEventArgs(product));
+            }
             callback(true);
         }
     }

@@ -18,6 +18,9 @@ namespace UnityEngine
 
         // Scripts of the scene, in execution order, then creation order.
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+
+        // Animators of the scene: their animation events are sent after Update.
+        static readonly List<Animator> animators = new List<Animator>();
         static bool behavioursUnsorted;
         static int nextSequence;
 
@@ -126,6 +129,10 @@ namespace UnityEngine
                 mb.sequence = ++nextSequence;
                 behaviours.Add(mb);
                 behavioursUnsorted = true;
+            }
+            if (c is Animator animator && !go.isTemplate)
+            {
+                animators.Add(animator);
             }
             return c;
         }
@@ -310,6 +317,13 @@ namespace UnityEngine
                     StopAllCoroutines(b);
                 }
             }
+            if (!nowActive)
+            {
+                foreach (Animator a in animators)
+                {
+                    a.Stopped();
+                }
+            }
         }
 
         internal static void EnabledChanged(Behaviour behaviour)
@@ -392,6 +406,7 @@ namespace UnityEngine
             }
             CallStarted(frame, "FixedUpdate");
             CallStarted(frame, "Update");
+            StepAnimators();
             StepCoroutines(false);
             CallStarted(frame, "LateUpdate");
             inEndOfFrame = true;
@@ -399,6 +414,25 @@ namespace UnityEngine
             inEndOfFrame = false;
             ProcessDestroys();
             ProcessSceneLoads();
+        }
+
+        // An animator's events go to the scripts on its object, as the engine's animation events do.
+        static void StepAnimators()
+        {
+            animators.RemoveAll(a => a.destroyed);
+            foreach (Animator a in animators.ToArray())
+            {
+                foreach (string method in a.EventsThisFrame())
+                {
+                    foreach (Component c in a.gameObject.components.ToArray())
+                    {
+                        if (c is MonoBehaviour b && b.onEnableCalled && !b.destroyed)
+                        {
+                            Send(b, method);
+                        }
+                    }
+                }
+            }
         }
 
         static void CallStarted(MonoBehaviour[] frame, string message)

@@ -1,7 +1,9 @@
 // Part of the engine stand-in (UnityEngine): an animator. Nothing is animated: a state's clip has no length, so a
 // played state ends by the next frame and takes its exit transition, if it has one. The part of the animator
-// controller the code depends on comes from the view, as serialized fields: the state it starts in, and the exit
-// transitions as "from>to".
+// controller the code depends on comes from the view, as serialized fields: the state it starts in, the exit
+// transitions as "from>to", and the animation events of the clip it starts with (methods of the object's scripts),
+// which come on its first update each time it starts playing (its object shown), and the events of the clip of a
+// state it plays or of a trigger it is set, as "state>Method" or "trigger>Method", which come on its next update.
 using System.Collections.Generic;
 using System.Text;
 
@@ -11,11 +13,15 @@ namespace UnityEngine
     {
         [SerializeField] string entryState;
         [SerializeField] string[] exitTransitions;
+        [SerializeField] string[] entryEvents;
+        [SerializeField] string[] events;
 
         string state;
         int enteredFrame = -1;
         bool started;
+        bool playing;
         readonly HashSet<string> triggers = new HashSet<string>();
+        readonly List<string> pendingEvents = new List<string>();
 
         public float speed = 1f;
 
@@ -28,14 +34,50 @@ namespace UnityEngine
             return (int)Crc32.Compute(bytes, 0, bytes.Length);
         }
 
+        // An object hidden stops its animator; shown again, it plays from the start.
+        internal void Stopped()
+        {
+            playing = playing && isActiveAndEnabled;
+        }
+
+        // The engine loop asks once a frame, after Update.
+        internal string[] EventsThisFrame()
+        {
+            bool wasPlaying = playing;
+            playing = isActiveAndEnabled;
+            List<string> due = new List<string>(playing && !wasPlaying && entryEvents != null ? entryEvents : new string[0]);
+            if (playing)
+            {
+                due.AddRange(pendingEvents);
+            }
+            pendingEvents.Clear();
+            return due.ToArray();
+        }
+
+        void QueueEvents(string stateOrTrigger)
+        {
+            foreach (string e in events ?? new string[0])
+            {
+                if (e.StartsWith(stateOrTrigger + ">"))
+                {
+                    pendingEvents.Add(e.Substring(stateOrTrigger.Length + 1));
+                }
+            }
+        }
+
         // No state machine reads the triggers here; they are kept as set.
-        public void SetTrigger(string name) => triggers.Add(name);
+        public void SetTrigger(string name)
+        {
+            triggers.Add(name);
+            QueueEvents(name);
+        }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             started = true;
             state = stateName;
             enteredFrame = Time.frameCount;
+            QueueEvents(stateName);
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)

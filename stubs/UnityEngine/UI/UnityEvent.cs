@@ -26,10 +26,32 @@ namespace UnityEngine.Events
         protected TAction[] Listeners() => listeners.ToArray();
     }
 
+    // A call a view sets on an event (the editor's persistent call): a public method of a target component, without
+    // arguments or with the string argument the view gives.
+    [Serializable]
+    internal class PersistentCall
+    {
+        public Object target;
+        public string method;
+        public string arg;
+    }
+
     public class UnityEvent : UnityEventBase<UnityAction>
     {
+        // Called before the listeners added in code; Instantiate points their targets at the copies.
+        internal List<PersistentCall> persistentCalls = new List<PersistentCall>();
+
         public void Invoke()
         {
+            foreach (PersistentCall persistent in persistentCalls.ToArray())
+            {
+                if (persistent.arg != null)
+                {
+                    ((UnityAction<string>)Delegate.CreateDelegate(typeof(UnityAction<string>), persistent.target, persistent.method))(persistent.arg);
+                    continue;
+                }
+                ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), persistent.target, persistent.method))();
+            }
             foreach (UnityAction call in Listeners())
             {
                 call();

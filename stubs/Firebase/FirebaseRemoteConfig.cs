@@ -48,11 +48,17 @@ namespace Firebase.RemoteConfig
 
         public static Task FetchAsync(TimeSpan cacheExpiration)
         {
+            // The answer comes a moment later, as over the network.
+            return Task.Delay(50).ContinueWith(_ => fetch());
+        }
+
+        static void fetch()
+        {
             string path = Environment.GetEnvironmentVariable("FIREBASE_REMOTE_CONFIG_FILE");
             if (string.IsNullOrEmpty(path) || !File.Exists(path))
             {
                 Info.LastFetchStatus = LastFetchStatus.Failure;
-                return Task.FromException(new InvalidOperationException("Remote config fetch failed: no FIREBASE_REMOTE_CONFIG_FILE"));
+                throw new InvalidOperationException("Remote config fetch failed: no FIREBASE_REMOTE_CONFIG_FILE");
             }
             fetched = new Dictionary<string, string>();
             using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(path)))
@@ -65,7 +71,6 @@ namespace Firebase.RemoteConfig
                 }
             }
             Info.LastFetchStatus = LastFetchStatus.Success;
-            return Task.CompletedTask;
         }
 
         /// <summary>Makes the last fetched values the active ones; false when nothing new was fetched.</summary>

@@ -21,7 +21,7 @@ namespace UnityEngine
 
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
 
-        // The folder of saves and preferences: $GAME_DATA_DIR, else ~/.local/share/game.
+        // The folder of the saves: $GAME_DATA_DIR, else ~/.local/share/game.
         public static string persistentDataPath
         {
             get

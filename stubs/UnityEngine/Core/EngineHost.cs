@@ -61,12 +61,11 @@ namespace UnityEngine
         // Every object of the loaded scene, those kept by DontDestroyOnLoad included.
         public static IEnumerable<GameObject> SceneObjects() => Engine.SceneObjects();
 
-        // Destroys everything, forgets loaded assets and read preferences, and starts the clock again.
+        // Destroys everything, forgets loaded assets, and starts the clock again.
         public static void Reset()
         {
             Engine.Reset();
             Resources.Clear();
-            PlayerPrefs.ClearCache();
         }
     }
 }

@@ -184,7 +184,8 @@ public class DebugTests
                 var daily = scene.Resolve<DailyLoginService>();
                 for (int i = 0; i < 300 && daily.TimeSyncStatus.Value != DailyLoginService.SyncStatus.Success; i++)
                 {
-                    System.Threading.Thread.Sleep(10);
+                    // A frame's 0.1 s of wall time, so the request's 5 s engine-time Timeout holds.
+                    System.Threading.Thread.Sleep(100);
                     scene.Frames(1);
                 }
                 Assert.True(daily.ClaimAvailable.Value);

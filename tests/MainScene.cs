@@ -19,6 +19,13 @@ public sealed class MainScene : IDisposable
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid());
     public DiContainer Container { get; private set; }
 
+    static MainScene()
+    {
+        // HTTP requests (WWW, the server stand-in) run on the thread pool, which starts with a
+        // thread per core; the waiting test thread would hold one of so few.
+        System.Threading.ThreadPool.SetMinThreads(16, 16);
+    }
+
     public MainScene(float frameSeconds = 0.1f, Action<string> beforeLoad = null)
     {
         EngineHost.Reset();

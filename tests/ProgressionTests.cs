@@ -19,13 +19,14 @@ public class ProgressionTests
         scene.Tap(Menus + "ChooseCropMenu/cardContainer/Card" + crop);
     }
 
-    // Runs frames, with a little wall time for WWW and the wall-clock operators, until it holds.
+    // Runs frames until it holds, each with its 0.1 s of wall time, so a WWW's engine-time Timeout
+    // (5 s = 50 frames) is not spent before a slow (cold, or thread-pool-starved) request answers.
     static void WaitFor(MainScene scene, Func<bool> condition)
     {
         for (int i = 0; i < 300 && !condition(); i++)
         {
             scene.Frames(1);
-            Thread.Sleep(10);
+            Thread.Sleep(100);
         }
         Assert.True(condition());
     }

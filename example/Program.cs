@@ -3,13 +3,17 @@
 // loop, reading typed lines from standard input as the input the engine would deliver:
 //   frames N                  run N frames
 //   press Type.Method [arg]   what a button's on-click target does: call that public method of the
-//                             scene's component
+//                             scene's component (a GameObject argument is an object's path)
+//   press /path Type.Method [arg]   the same on that object's component
 //   tap /path/to/object       a finger's tap on that object (pointer down, up and click)
+// A path is "/Root/Child" from a root, or "Name/Child" from an object of that name anywhere;
+// "Name[N]" is the Nth (from 1) of the siblings of that name, as `show` prints them.
 //   key Escape                a key press
 //   pause / resume            the application is paused / resumed
 //   show                      print every active Text of the scene (the screen)
 //   quit                      pause (which saves), then exit
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -28,7 +32,8 @@ static class Program
         new StringCache().Cache("Settings", settings);
         if (Environment.GetEnvironmentVariable("FIREBASE_REMOTE_CONFIG_FILE") == null)
         {
-            string config = Path.Combine(Path.GetTempPath(), "game-remote-config.json");
+            // In this run's data folder: each device (a start with its own folder) has its own.
+            string config = Path.Combine(Application.persistentDataPath, "remote-config.json");
             File.WriteAllText(config, "{\"settings\":{\"Settings\":" + settings + "}}");
             Environment.SetEnvironmentVariable("FIREBASE_REMOTE_CONFIG_FILE", config);
         }
@@ -53,11 +58,19 @@ static class Program
                     EngineHost.RunFrames(int.Parse(words[1]));
                     break;
                 case "press":
-                    Press(words[1], words.Length > 2 ? words[2] : null);
+                    if (words[1].Contains("/") && words.Length > 2)
+                    {
+                        string[] call = words[2].Split(new[] { ' ' }, 2);
+                        Press(Find(words[1], true), words[1], call[0], call.Length > 1 ? call[1] : null);
+                    }
+                    else
+                    {
+                        Press(null, null, words[1], words.Length > 2 ? words[2] : null);
+                    }
                     EngineHost.RunFrames(1);
                     break;
                 case "tap":
-                    var target = GameObject.Find(words[1]);
+                    var target = Find(words[1], false);
                     if (target == null)
                     {
                         Console.WriteLine("no active object " + words[1]);
@@ -102,16 +115,17 @@ static class Program
         return 0;
     }
 
-    static void Press(string target, string arg)
+    // On the object at path, else on the scene's first such component.
+    static void Press(GameObject on, string path, string target, string arg)
     {
         string[] parts = target.Split('.');
-        var component = EngineHost.SceneObjects()
-            .OrderByDescending(go => go.activeInHierarchy)
+        var objects = path != null ? new[] { on }.Where(go => go != null) : EngineHost.SceneObjects().OrderByDescending(go => go.activeInHierarchy);
+        var component = objects
             .SelectMany(go => go.GetComponents<MonoBehaviour>())
             .FirstOrDefault(c => c != null && c.GetType().Name == parts[0]);
         if (component == null)
         {
-            Console.WriteLine("no " + parts[0] + " in the scene");
+            Console.WriteLine("no " + parts[0] + (path != null ? " on " + path : " in the scene"));
             return;
         }
         MethodInfo method = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
@@ -140,7 +154,7 @@ static class Program
         }
         if (typeof(GameObject).IsAssignableFrom(type))
         {
-            return GameObject.Find(arg);
+            return Find(arg, true);
         }
         return System.Convert.ChangeType(arg, type, System.Globalization.CultureInfo.InvariantCulture);
     }
@@ -158,6 +172,41 @@ static class Program
 
     static string PathOf(Transform t)
     {
-        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        List<Transform> same = SameNamed(t);
+        string name = same.Count > 1 ? t.name + "[" + (same.IndexOf(t) + 1) + "]" : t.name;
+        return t.parent == null ? name : PathOf(t.parent) + "/" + name;
+    }
+
+    /// <summary>
+    /// The object at the path; an inactive one only when asked for, as a persistent call's
+    /// reference finds it.
+    /// </summary>
+    static GameObject Find(string path, bool inactiveToo)
+    {
+        IEnumerable<Transform> found = EngineHost.SceneObjects().Select(go => go.transform)
+            .Where(t => !path.StartsWith("/") || t.parent == null);
+        string[] parts = path.TrimStart('/').Split('/');
+        for (int i = 0; i < parts.Length; i++)
+        {
+            if (i > 0)
+            {
+                found = found.SelectMany(t => Enumerable.Range(0, t.childCount).Select(t.GetChild));
+            }
+            string part = parts[i];
+            int bracket = part.EndsWith("]") ? part.LastIndexOf('[') : -1;
+            string name = bracket < 0 ? part : part.Substring(0, bracket);
+            int place = bracket < 0 ? 0 : int.Parse(part.Substring(bracket + 1, part.Length - bracket - 2));
+            found = found.Where(t => t.name == name && (place == 0 || SameNamed(t).IndexOf(t) == place - 1)).ToList();
+        }
+        return found.Select(t => t.gameObject).FirstOrDefault(go => inactiveToo || go.activeInHierarchy);
+    }
+
+    // The object and its siblings of the same name, in their order.
+    static List<Transform> SameNamed(Transform t)
+    {
+        IEnumerable<Transform> siblings = t.parent == null
+            ? EngineHost.SceneObjects().Select(go => go.transform).Where(s => s.parent == null)
+            : Enumerable.Range(0, t.parent.childCount).Select(t.parent.GetChild);
+        return siblings.Where(s => s.name == t.name).ToList();
     }
 }

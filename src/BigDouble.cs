@@ -41,6 +41,9 @@ namespace Big
                 numerator = shift > 0 ? mantissa / Math.Pow(10, shift) : mantissa * Math.Pow(10, -shift);
                 this.exponent += shift;
             }
+            // The 15 significant digits a double holds exactly: the last bits that sums and
+            // differences leave behind are dropped, so whole numbers stay whole.
+            numerator = Math.Round(numerator, 14);
             if (Math.Abs(numerator) >= 10)
             {
                 numerator /= 10;

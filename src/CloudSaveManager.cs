@@ -56,7 +56,7 @@ public class CloudSyncEvent
 
 /// <summary>
 /// Keeps the player's save on the game's server (settings.CloudSyncUrl), under the Facebook id of
-/// the logged-in player (BaseData.FBId).
+/// the logged-in player (BaseData.FBId, else the log-in's own).
 /// Upload: POST &lt;CloudSyncUrl&gt;?player=&lt;FBId&gt;&amp;lastSaved=&lt;ticks&gt;&amp;force=&lt;bool&gt; with
 /// the save JSON as the body. Unless forced, the server refuses an upload older than the save it
 /// holds with a 409 whose text starts with "409": the cloud has progress this device has not seen.
@@ -112,7 +112,7 @@ public class CloudSaveManager
         {
             return Observable.Empty<HttpStatusCode>();
         }
-        if (string.IsNullOrEmpty(data.FBId.Value))
+        if (string.IsNullOrEmpty(fbId(data)))
         {
             return Observable.Throw<HttpStatusCode>(new InvalidOperationException("Cloud save needs a Facebook login"));
         }
@@ -130,7 +130,7 @@ public class CloudSaveManager
     /// </summary>
     public IObservable<BaseData> GetCloudSavedGame(BaseData local, Func<long, BaseData, BaseData> adjust)
     {
-        if (string.IsNullOrEmpty(local.FBId.Value))
+        if (string.IsNullOrEmpty(fbId(local)))
         {
             return Observable.Throw<BaseData>(new InvalidOperationException("Cloud save needs a Facebook login"));
         }
@@ -254,6 +254,17 @@ public class CloudSaveManager
 
     string playerUrl(BaseData data)
     {
-        return settings.CloudSyncUrl + "?player=" + Uri.EscapeDataString(data.FBId.Value);
+        return settings.CloudSyncUrl + "?player=" + Uri.EscapeDataString(fbId(data));
+    }
+
+    /// <summary>
+    /// The save's Facebook id; a save that has none yet takes the logged-in player's, which
+    /// FacebookService stores in it only after the log-in is announced.
+    /// </summary>
+    static string fbId(BaseData data)
+    {
+        return string.IsNullOrEmpty(data.FBId.Value) && Facebook.Unity.FB.IsLoggedIn
+            ? Facebook.Unity.AccessToken.CurrentAccessToken.UserId
+            : data.FBId.Value;
     }
 }

@@ -674,6 +674,11 @@ public class GameService : IInitializable
             Transform plotParent = Farm.transform.Find("Plots");
             newPlot.transform.SetParent(plotParent);
             Plots [cropName] = newPlot;
+            state.Farmer
+                .Where(f => f)
+                .Take(1)
+                .Subscribe(f => FarmerCount.Value += 1)
+                .AddTo(newPlot);
 
             int pos = newPlotData.FarmPosition;
             // While the farm runs on default names, the positions up to this one are recorded

@@ -377,7 +377,8 @@ public class PlotManager : MonoBehaviour
         .Skip(1)
         .Subscribe(_ => {
             var prev = Data.Economy.PreviousMilestone(State.ProductionAmount.Value);
-            var milestoneLevel = Data.Economy.Milestones.NextMilestoneLevel(prev);
+            // The milestone just reached: the first level above the one below it.
+            var milestoneLevel = Data.Economy.Milestones.NextMilestoneLevel(prev - 1);
             MakeLevelUpNotification(milestoneLevel.Booster);
         })
         .AddTo(this);

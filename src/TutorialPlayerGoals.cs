@@ -69,6 +69,7 @@ public class TutorialPlayerGoals : IInitializable
         Items[step].Reached()
             .Where(reached => reached)
             .Take(1)
+            .TakeUntil(player.PlayerGoalStep.Where(current => current != step))
             .Subscribe(_ =>
             {
                 player.PlayerGoalStep.Value = step + 1;

@@ -168,8 +168,8 @@ public class loadingManager : MonoBehaviour {
 		// A fetch is served from cache if the last one is under 12 minutes old, except in debug
 		// builds.
 		var ts = settings.DebugBuild ? TimeSpan.Zero : TimeSpan.FromMinutes(12);
-		var configTask = FirebaseRemoteConfig.FetchAsync(ts)
-			.ContinueWith(t => configSubject.OnNext(true));
+		var configTask = FirebaseRemoteConfig.FetchAsync(ts);
+		configTask.ContinueWith(t => configSubject.OnNext(true));
 
 		// Passing false means a timeout does not throw, so loading continues after 10 s.
 		yield return configSubject

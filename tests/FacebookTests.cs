@@ -27,7 +27,6 @@ public class FacebookTests : IDisposable
 
     public FacebookTests()
     {
-        FB.LogOut();
         FB.Graph = FacebookGraph.Load(Seed);
         scene = new MainScene();
         game = scene.Resolve<GameService>();
@@ -38,8 +37,6 @@ public class FacebookTests : IDisposable
     public void Dispose()
     {
         scene.Dispose();
-        FB.LogOut();
-        FB.Graph = null;
     }
 
     // Runs frames until the condition holds (at most 20 s): pictures load on a worker, a developer
@@ -105,6 +102,28 @@ public class FacebookTests : IDisposable
         Assert.Null(facebook.GetGifts());
         Assert.Null(facebook.GetFriendsPlayingGame());
         Assert.Empty(scene.Resolve<GiftingService>().ReceiveItems);
+    }
+
+    [Fact]
+    public void TheCloudSyncDialogLogsInAFirstTimePlayerAndUploadsTheSave()
+    {
+        var server = new GameServer.CloudServer(0);
+        server.Start();
+        try
+        {
+            game.settings.CloudSyncUrl = server.Url;
+            game.UI.OpenCloudSyncMenu();
+            scene.Frames(1);
+            var popup = scene.Find<CloudSyncPopupManager>();
+            popup.ConnectToFacebookAndSetupSync();
+            Until(() => popup.SuccessfullySynced.activeSelf);
+            Assert.False(popup.SyncFailed.activeSelf);
+            Assert.Equal("1001", game.Player.FBId.Value);
+        }
+        finally
+        {
+            server.Stop();
+        }
     }
 
     [Fact]

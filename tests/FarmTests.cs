@@ -87,8 +87,10 @@ public class FarmTests
             Give(scene, RewardType.addToCoins, 60 + coins);
             var cows = Unlock(scene, "Cows", "Cows");
             BigDouble price = cows.StackPrice.Value;
-            game.UI.OpenUpgradeMenu();
-            scene.Frames(1);
+            // The plant button, as the tutorial's third step shows it, opens the plant menu.
+            game.UI.ShowPlantButton.Value = true;
+            scene.Tap(game.UI.PlantToggle.gameObject);
+            Assert.True(game.UI.UpgradeMenu.activeSelf);
 
             var panel = game.UI.UpgradeMenuItems[2].transform.Find("parent").GetComponent<UpgradeManager>();
             scene.Tap(panel.m_addStackButton.gameObject);
@@ -96,6 +98,8 @@ public class FarmTests
             Assert.Equal(bought ? coins - 60 : coins, double.Parse(game.Player.Money.Value.ToString()), 6);
             Assert.Equal(bought ? 2f : 1f, cows.State.ProductionAmount.Value);
             Assert.Equal(bought, cows.StackPrice.Value > price);
+            scene.Tap(game.UI.PlantToggle.gameObject);
+            Assert.False(game.UI.UpgradeMenu.activeSelf);
         }
     }
 
@@ -120,7 +124,7 @@ public class FarmTests
             Assert.Equal(profit * 2, carrots.profit(1));
             Assert.Equal(time, carrots.IngredientReadyTime.Value);
             Assert.Contains(UnityEngine.Object.FindObjectsOfType<NotificationItemPlant>(),
-                banner => banner.GetComponentInChildren<UnityEngine.UI.Text>().text != "");
+                banner => banner.GetComponentInChildren<UnityEngine.UI.Text>().text == "Milestone! Profit x2");
 
             while (carrots.State.ProductionAmount.Value < 25)
             {
@@ -175,6 +179,7 @@ public class FarmTests
 
             Assert.Equal((BigDouble)0, game.Player.Money.Value);
             Assert.True(carrots.State.Farmer.Value);
+            Assert.Equal(1, game.FarmerCount.Value);
             Assert.Equal(new[] { "Carrots_c2", "Carrots_c3", "player__g1" }, Rows(list));
             Assert.Equal("QuickUpgradeItem_Carrots_c2", QuickSlot(list));
             game = SaveAndLoad(scene);

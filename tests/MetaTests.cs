@@ -198,10 +198,8 @@ public class MetaTests
             game.UI.OpenMenu(Menu("settingsMenu"));
             scene.Frames(1);
             var settings = scene.Find<SettingsMenuManager>();
-            settings.SoundToggle.isOn = true;
-            settings.ToggleSounds();
-            settings.MusicToggle.isOn = true;
-            settings.ToggleMusic();
+            scene.Tap(settings.SoundToggle.gameObject);
+            scene.Tap(settings.MusicToggle.gameObject);
             Assert.True(game.UI.bgMusic.source.mute);
 
             settings.ToggleFacebook();

@@ -17,6 +17,10 @@ public class NumbersTests
             total = (total + 7).RoundSmall(200);
         }
         Assert.Equal(7000L, total.ToLong());
+        // Sums and differences of whole numbers stay whole, and save as plain numbers.
+        Assert.Equal("80", ((BigDouble)150 + 15 + 15 - 100).ToString());
+        Assert.Equal("8130", ((BigDouble)8910 - 60 - 720).ToString());
+        Assert.Equal((BigDouble)36, (BigDouble)150 + 15 + 15 - 100 - 44);
     }
 
     [Fact]

@@ -205,6 +205,9 @@ public class ProgressionTests
             Assert.True(tutorial == null);
             Assert.True(game.UI.TutorialDone.Value);
             Assert.True(game.UI.ShowGoalButton.Value);
+            // Step 2's goal, reached after the skip, leaves the tutorial done.
+            game.Player.FarmState["Carrots"].ProductionAmount.Value = 5;
+            Assert.Equal(TutorialManager.TutorialSteps, game.Player.PlayerGoalStep.Value);
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Big;
 using Xunit;
@@ -57,6 +58,9 @@ public class TablesTests
     [Fact]
     public void ABadCellTakesTheParsersFallback()
     {
+        // The cache lives in the data folder: a folder of the test's own.
+        string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid());
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
         var cache = new StringCache();
         cache.Cache("Config/ingredients", "id\n" + string.Join("\n", Enumerable.Range(1, 9).Select(i => i + "\tbad\t4\t1.07\t\t1")));
         try
@@ -67,7 +71,8 @@ public class TablesTests
         }
         finally
         {
-            cache.Empty();
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", null);
+            Directory.Delete(dir, true);
         }
     }
 }

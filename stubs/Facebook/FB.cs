@@ -1,9 +1,11 @@
 // Stand-in for the Facebook SDK (Facebook.Unity): FB answers from the in-memory FacebookGraph.
 // Log-in succeeds when the game asks, Graph queries and app requests are answered from the graph
 // (sent requests are kept there), app events are recorded in FB.AppEvents. Callbacks are called
-// at once.
+// at once. As on a device, the log-in is kept across launches: the access token lives in the data
+// folder (Application.persistentDataPath), Init restores it and LogOut clears it.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace Facebook.Unity
@@ -58,6 +60,11 @@ namespace Facebook.Unity
 
         public static bool IsInitialized { get; private set; }
 
+        static string TokenFile
+        {
+            get { return Path.Combine(UnityEngine.Application.persistentDataPath, "facebook_access_token"); }
+        }
+
         public static bool IsLoggedIn
         {
             get { return AccessToken.CurrentAccessToken != null; }
@@ -66,6 +73,11 @@ namespace Facebook.Unity
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null)
         {
             IsInitialized = true;
+            if (File.Exists(TokenFile))
+            {
+                string[] saved = File.ReadAllLines(TokenFile);
+                AccessToken.CurrentAccessToken = new AccessToken(saved[0], saved[1]);
+            }
             if (onInitComplete != null)
             {
                 onInitComplete();
@@ -75,6 +87,7 @@ namespace Facebook.Unity
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
             AccessToken.CurrentAccessToken = new AccessToken(Guid.NewGuid().ToString("N"), Graph.Player.Id);
+            File.WriteAllLines(TokenFile, new[] { AccessToken.CurrentAccessToken.TokenString, AccessToken.CurrentAccessToken.UserId });
             if (callback != null)
             {
                 callback(Result.Success(new Dictionary<string, object>
@@ -88,6 +101,7 @@ namespace Facebook.Unity
         public static void LogOut()
         {
             AccessToken.CurrentAccessToken = null;
+            File.Delete(TokenFile);
         }
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null)

@@ -14,8 +14,28 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
+    // The persistent calls a view sets on an event: called before the listeners added in code, without the event's
+    // arguments (a toggle's call reads isOn itself); Instantiate points their targets at the copies.
+    public abstract class UnityEventBase
+    {
+        internal List<PersistentCall> persistentCalls = new List<PersistentCall>();
+
+        protected void InvokePersistent()
+        {
+            foreach (PersistentCall persistent in persistentCalls.ToArray())
+            {
+                if (persistent.arg != null)
+                {
+                    ((UnityAction<string>)Delegate.CreateDelegate(typeof(UnityAction<string>), persistent.target, persistent.method))(persistent.arg);
+                    continue;
+                }
+                ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), persistent.target, persistent.method))();
+            }
+        }
+    }
+
     // Listeners are called in the order they were added; one added or removed during Invoke takes effect on the next Invoke.
-    public abstract class UnityEventBase<TAction> where TAction : Delegate
+    public abstract class UnityEventBase<TAction> : UnityEventBase where TAction : Delegate
     {
         readonly List<TAction> listeners = new List<TAction>();
 
@@ -38,20 +58,9 @@ namespace UnityEngine.Events
 
     public class UnityEvent : UnityEventBase<UnityAction>
     {
-        // Called before the listeners added in code; Instantiate points their targets at the copies.
-        internal List<PersistentCall> persistentCalls = new List<PersistentCall>();
-
         public void Invoke()
         {
-            foreach (PersistentCall persistent in persistentCalls.ToArray())
-            {
-                if (persistent.arg != null)
-                {
-                    ((UnityAction<string>)Delegate.CreateDelegate(typeof(UnityAction<string>), persistent.target, persistent.method))(persistent.arg);
-                    continue;
-                }
-                ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), persistent.target, persistent.method))();
-            }
+            InvokePersistent();
             foreach (UnityAction call in Listeners())
             {
                 call();
@@ -63,6 +72,7 @@ namespace UnityEngine.Events
     {
         public void Invoke(T0 arg0)
         {
+            InvokePersistent();
             foreach (UnityAction<T0> call in Listeners())
             {
                 call(arg0);

@@ -6,12 +6,12 @@
 //                             scene's component (a GameObject argument is an object's path)
 //   press /path Type.Method [arg]   the same on that object's component
 //   tap /path/to/object       a finger's tap on that object (pointer down, up and click)
-// A path is "/Root/Child" from a root, or "Name/Child" from an object of that name anywhere;
-// "Name[N]" is the Nth (from 1) of the siblings of that name, as `show` prints them.
 //   key Escape                a key press
 //   pause / resume            the application is paused / resumed
 //   show                      print every active Text of the scene (the screen)
 //   quit                      pause (which saves), then exit
+// A path is "/Root/Child" from a root, or "Name/Child" from an object of that name anywhere;
+// "Name[N]" is the Nth (from 1) of the siblings of that name, as `show` prints them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -61,11 +61,11 @@ static class Program
                     if (words[1].Contains("/") && words.Length > 2)
                     {
                         string[] call = words[2].Split(new[] { ' ' }, 2);
-                        Press(Find(words[1], true), words[1], call[0], call.Length > 1 ? call[1] : null);
+                        Press(words[1], call[0], call.Length > 1 ? call[1] : null);
                     }
                     else
                     {
-                        Press(null, null, words[1], words.Length > 2 ? words[2] : null);
+                        Press(null, words[1], words.Length > 2 ? words[2] : null);
                     }
                     EngineHost.RunFrames(1);
                     break;
@@ -115,11 +115,13 @@ static class Program
         return 0;
     }
 
-    // On the object at path, else on the scene's first such component.
-    static void Press(GameObject on, string path, string target, string arg)
+    // On the object at path (inactive too), else on the scene's first such component.
+    static void Press(string path, string target, string arg)
     {
         string[] parts = target.Split('.');
-        var objects = path != null ? new[] { on }.Where(go => go != null) : EngineHost.SceneObjects().OrderByDescending(go => go.activeInHierarchy);
+        var objects = path == null
+            ? EngineHost.SceneObjects().OrderByDescending(go => go.activeInHierarchy)
+            : new[] { Find(path, true) }.Where(go => go != null);
         var component = objects
             .SelectMany(go => go.GetComponents<MonoBehaviour>())
             .FirstOrDefault(c => c != null && c.GetType().Name == parts[0]);

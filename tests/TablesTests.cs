@@ -4,9 +4,26 @@ using System.Linq;
 using Big;
 using Xunit;
 
-// The tables in src/Resources, read through the game's own parsers.
-public class TablesTests
+// The tables in src/Resources, read through the game's own parsers. The cache that may override
+// them lives in the data folder: a folder of the tests' own.
+public class TablesTests : IDisposable
 {
+    readonly string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid());
+
+    public TablesTests()
+    {
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", null);
+        if (Directory.Exists(dir))
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+
     [Fact]
     public void CropsGiveEveryPositionItsDefaultCropAndAChoice()
     {
@@ -58,21 +75,9 @@ public class TablesTests
     [Fact]
     public void ABadCellTakesTheParsersFallback()
     {
-        // The cache lives in the data folder: a folder of the test's own.
-        string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid());
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
-        var cache = new StringCache();
-        cache.Cache("Config/ingredients", "id\n" + string.Join("\n", Enumerable.Range(1, 9).Select(i => i + "\tbad\t4\t1.07\t\t1")));
-        try
-        {
-            var first = PlotEconomyData.parse()[0];
-            Assert.Equal((BigDouble)1, first.IngredientUnlockPrice);
-            Assert.Equal((BigDouble)1, first.IngredientInitialProfit);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("GAME_DATA_DIR", null);
-            Directory.Delete(dir, true);
-        }
+        new StringCache().Cache("Config/ingredients", "id\n" + string.Join("\n", Enumerable.Range(1, 9).Select(i => i + "\tbad\t4\t1.07\t\t1")));
+        var first = PlotEconomyData.parse()[0];
+        Assert.Equal((BigDouble)1, first.IngredientUnlockPrice);
+        Assert.Equal((BigDouble)1, first.IngredientInitialProfit);
     }
 }

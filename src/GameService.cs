@@ -156,6 +156,14 @@ public class GameService : IInitializable
             plotCropManager.ActivateFarm ();
         }
 
+        // Take(1) makes each plot add at most one to FarmerCount, even if its Farmer flag
+        // toggles off and on again later.
+        state.Farmer
+            .Where(f => f)
+            .Take(1)
+            .Subscribe(f => FarmerCount.Value += 1)
+            .AddTo(plotObj);
+
         return plotObj;
     }
 
@@ -248,14 +256,6 @@ public class GameService : IInitializable
                 GameObject newPlot = makePlot(pos, PlotData.NameToData[name], state);
 
                 newPlot.transform.SetParent(plotParent);
-
-                // Take(1) makes each plot add at most one to FarmerCount, even if its Farmer flag
-                // toggles off and on again later.
-                state.Farmer
-                    .Where(f => f)
-                    .Take(1)
-                    .Subscribe(f => FarmerCount.Value += 1)
-                    .AddTo(newPlot);
 
                 Plots [name] = newPlot;
             }
@@ -674,11 +674,6 @@ public class GameService : IInitializable
             Transform plotParent = Farm.transform.Find("Plots");
             newPlot.transform.SetParent(plotParent);
             Plots [cropName] = newPlot;
-            state.Farmer
-                .Where(f => f)
-                .Take(1)
-                .Subscribe(f => FarmerCount.Value += 1)
-                .AddTo(newPlot);
 
             int pos = newPlotData.FarmPosition;
             // While the farm runs on default names, the positions up to this one are recorded

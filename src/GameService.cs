@@ -635,9 +635,7 @@ public class GameService : IInitializable
     }
 
     private void AdvanceGoalTimers(float secs) {
-        // PlayerGoalStates is indexed from 1 up to Count. This assumes its keys are 1..N.
-        for (int i = 1; i <= Player.PlayerGoalStates.Count(); i++) {
-            PlayerGoalState goalState = Player.PlayerGoalStates [i];
+        foreach (PlayerGoalState goalState in Player.PlayerGoalStates.Values) {
 
             if (goalState.CooldownTimer.Value > 0) {
                 goalState.CooldownTimer.Value = Math.Max (0, goalState.CooldownTimer.Value - secs);

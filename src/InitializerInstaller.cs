@@ -86,9 +86,9 @@ public class InitializerInstaller : AbstractDependencyInstaller
 			catch ( Exception e ) {
 				Debuggable.debug( this, "Caught serializationException: " + e.Message + " while reading save game. Resetting save.");
 				Debug.Log("STACK: "+e.StackTrace);
-				// Any read, decrypt or parse failure starts a new player and overwrites the save
-				// file with it.
-				return createPlayer();
+				// Any read, decrypt or parse failure leaves the save file as it is: the save's own
+				// loader reads it, or its backup, and else starts a new player without writing it.
+				return saveLoad.Load();
 			}
 		}
 		// create new player data

@@ -286,11 +286,8 @@ public class PlayerData : BaseData
             Player.PayDayTimer.Value = Mathf.Min( Mathf.Max( 0.0f, Player.PayDayTimer.Value ), settings.PayDayTime );
         Player.RudolfTimer.Value = Mathf.Min(Mathf.Max(0.0f, Player.RudolfTimer.Value), settings.RudolfTime );
 
-        // Goal keys are read as 1 to Count, so the dictionary must hold contiguous keys starting
-        // at 1. A gap throws KeyNotFoundException.
-        for ( int i = 1; i <= Player.PlayerGoalStates.Count(); i++ )
+        foreach ( PlayerGoalState goalState in Player.PlayerGoalStates.Values )
         {
-            PlayerGoalState goalState = Player.PlayerGoalStates[ i ];
             goalState.CooldownTimer.Value = Mathf.Min( Mathf.Max( 0.0f, goalState.CooldownTimer.Value ), settings.GoalCooldown );
         }
     }

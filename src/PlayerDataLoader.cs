@@ -411,7 +411,7 @@ public class PlayerDataLoader : LegacyBaseDataConverter
         var j = new JSONObject(JSONObject.Type.OBJECT);
         // Goal states are written under their integer id as the key, so the reader can rebuild the
         // dictionary keyed by id.
-        for (var pgid = 1; pgid <= Player.PlayerGoalStates.Count(); pgid++)
+        foreach (var pgid in Player.PlayerGoalStates.Keys)
         {
             if (Player.PlayerGoalStates.ContainsKey(pgid))
             {

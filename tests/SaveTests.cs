@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Threading;
+using Big;
 using GameServer;
 using UniRx;
 using UnityEngine;
@@ -131,12 +132,17 @@ public class SaveTests : IDisposable
         player.SessionNumber.Value = 9;
         player.PurchasesMade.Value = 2;
         player.AdsWatched.Add(new AdHistory { placement = AdPlacement.sun, time = DateTime.UtcNow.Ticks });
+        // Goal states under ids that are not 1..n.
+        player.PlayerGoalStates[4] = new PlayerGoalState("giftX1_slot1", 1, 2, 0f, false, true, 5, string.Empty);
+        player.PlayerGoalStates[6] = new PlayerGoalState("plantX3_slot3", 0, 3, 60f, true, true, 5, "Carrots");
         saveLoad.Save(player, "test");
 
         BaseData loaded = saveLoad.Load();
         Assert.Equal(Json(c, player), Json(c, loaded));
         Assert.Equal("test", loaded.LastSavedBy);
         Assert.Single(loaded.AdsWatched);
+        Assert.Equal(new[] { 4, 6 }, ((PlayerData)loaded).PlayerGoalStates.Keys);
+        Assert.Equal("Carrots", ((PlayerData)loaded).PlayerGoalStates[6].CropName);
     }
 
     [Fact]
@@ -175,10 +181,25 @@ public class SaveTests : IDisposable
         Assert.NotEqual(firstId, loaded.playerId);
         Assert.Equal(0, loaded.LastSaved);
 
-        // The loading scene replaces the corrupt file with the new player.
+        // The loading scene starts the new player and leaves the file as it is.
         var next = Loading();
         Assert.NotEqual(firstId, next.Resolve<BaseData>().playerId);
-        Assert.Contains("PlayerId", next.Resolve<Encryptor>().Decrypt(SaveFileText()));
+        Assert.Equal("{not a save", SaveFileText());
+    }
+
+    [Fact]
+    public void ADamagedSaveLoadsFromItsBackupAndIsNotOverwritten()
+    {
+        var c = Loading();
+        PlayerData player = Player(c);
+        player.Money.Value = 12345;
+        c.Resolve<SaveLoad>().Save(player, "test");
+        // The main file is cut short, as by a write that did not finish.
+        File.WriteAllText(Path.Combine(dir, "saveGame.idl"), SaveFileText().Substring(0, 100));
+
+        var next = Loading();
+        Assert.Equal(player.playerId, next.Resolve<BaseData>().playerId);
+        Assert.Equal(new BigDouble(12345), Player(next).Money.Value);
     }
 
     [Fact]

@@ -140,7 +140,7 @@ public class AchievementService : IInitializable
 
         //this listens to new achievements
         game.Player.UnlockedAchievementIDs.ObserveCountChanged()
-            .Where(count => count > 1) //because of loading achievements that you already have you need to check that it's one after initialisation
+            .Where(count => count >= 1)
             .Select(count => game.Player.UnlockedAchievementIDs[count - 1])
             .Do(id => Debuggable.debug(this, "Unlocked achievement: " + id))
             .Subscribe(id => ReportProgress((String) id))
@@ -242,6 +242,8 @@ public class AchievementService : IInitializable
     public void Logout()
     {
         game.Player.AchievementServicePermissionState = false;
+        // As after a failed sign-in, the boot no longer signs the player in quietly.
+        game.Player.AchievementPermissionAskedVersion = Application.version;
         Instance.Logout();
     }
 

@@ -186,9 +186,8 @@ public class GameAnalytics : IInitializable
 			.Subscribe(adWatched => analytics.trackEvent("Ad_Watched",adWatched.asDictionary(),"fb_mobile_content_view"))
 			.AddTo(root);
 
-		// The count must exceed 1, so the event never fires when the list grows to a single entry.
 		game.Player.UnlockedAchievementIDs.ObserveCountChanged()
-			.Where(count => count > 1)
+			.Where(count => count >= 1)
 			.Select(count => game.Player.UnlockedAchievementIDs[count-1])
 			.Subscribe(id => analytics.trackEvent("Achievement_Unlocked",
 											new Dictionary<string, string>

@@ -46,10 +46,9 @@ public class GlobalAnalyticsParameters : GameAnalyticsParameters
         p.Add("fb_level", player.HarvestsDone.Value.ToString());
     }
     private string bigDoubleToLongString(Big.BigDouble input) {
-        var exponent = input.exponent;
         var numerator = input.numerator;
         // Zero and negative amounts are reported as "0".
         if (numerator <= 0) return "0";
-        return (((float)numerator )* Mathf.Pow(10, exponent)).ToString();
+        return input.ToLong().ToString();
     }
 }

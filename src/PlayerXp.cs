@@ -27,15 +27,15 @@ public class PlayerXp
             levels.TakeWhile( xpLevel => xpLevel.level <= xp).ToArray().Length
         ).ToReactiveProperty();
 
-        // Indexing levels[lvl] throws once xp reaches the last threshold.
-        NextLevel = PlayerLevel.Select(lvl => levels[lvl]).ToReactiveProperty();
+        // From the last threshold on, the next level stays the last one.
+        NextLevel = PlayerLevel.Select(lvl => levels[Math.Min(lvl, levels.Count - 1)]).ToReactiveProperty();
         CurrentLevel = PlayerLevel.Select(lvl => levels[lvl-1]).ToReactiveProperty();
 
         LevelProgress = player.Experience.Select(exp => {
             var currentLvl = CurrentLevel.Value.level;
             var nextLvl = NextLevel.Value.level;
-            // E.g. thresholds 100 and 200 with 150 exp give 0.5.
-            return (exp - currentLvl)/(nextLvl - currentLvl);
+            // E.g. thresholds 100 and 200 with 150 exp give 0.5; at the last level the bar is full.
+            return nextLvl > currentLvl ? (exp - currentLvl)/(nextLvl - currentLvl) : 1f;
         });
 
     }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using Big;
+using Firebase.Analytics;
 using GameServer;
 using UnityEngine;
 using UnityEngine.UI;
@@ -91,6 +92,23 @@ public class ProgressionTests
     }
 
     [Fact]
+    public void AtTheLastLevelTheBarIsFullAndMoreExperienceStillCounts()
+    {
+        using (var scene = new MainScene())
+        {
+            var game = scene.Resolve<GameService>();
+            // The last threshold of the table.
+            GiveXp(scene, 60025);
+            Assert.Equal("50", game.UI.PlayerXP_CurrentLevel.text);
+            Assert.Equal(1f, game.UI.PlayerXPSlider.value);
+            GiveXp(scene, 1000);
+            Assert.Equal(61025f, game.Player.Experience.Value);
+            Assert.Equal("50", game.UI.PlayerXP_CurrentLevel.text);
+            Assert.Equal(1f, game.UI.PlayerXPSlider.value);
+        }
+    }
+
+    [Fact]
     public void ReachingLevelTwentyUnlocksSavesAndReportsTheAchievements()
     {
         using (var scene = new MainScene())
@@ -100,9 +118,13 @@ public class ProgressionTests
             {
                 scene.Resolve<AchievementService>().ShowAchievementsUI();
             }
+            int before = FirebaseAnalytics.Log.Count;
             GiveXp(scene, 20000);
             var unlocked = new[] { "ach_level_5", "ach_level_20" };
             Assert.Equal(unlocked, scene.Resolve<PlayerData>().UnlockedAchievementIDs.ToArray());
+            // The first achievement is sent too.
+            Assert.Equal(unlocked, FirebaseAnalytics.Log.Skip(before).Where(r => r.Name == "Achievement_Unlocked")
+                .Select(r => r.Parameters.Single(p => p.Name == "Achievement_Name").Value).ToArray());
             bool reported = false;
             Social.LoadAchievements(all => reported = all.Any(a => a.id == "ach_level_20" && a.completed));
             Assert.True(reported);

@@ -33,11 +33,11 @@ public class PlayerGoalItemUpgrade : PlayerGoalItem
         }
         else if (b.UpgradeCurrency == CurrencyType.Gem)
         {
-            // CombineLatest re-evaluates whenever either stream emits, pairing it with the latest
-            // value of the other; nothing passes until both have emitted at least once.
+            // Each gem shop reward and each unique piece from a box counts once.
             rewards.RewardGiven
+                   .Select(rg => rg.Source == IncomeType.GemShopPurchase)
+                   .Merge(game.Spend.Select(spend => spend.c == CurrencyType.Gacha && spend.spendType == "OpenGacha" && spend.spendDetail == "UniquePiece"))
                    .TakeUntil(StopTracking)
-                   .CombineLatest(game.Spend, (rg, spend) => rg.Source == IncomeType.GemShopPurchase || (spend.c == CurrencyType.Gacha && spend.spendType == "OpenGacha" && spend.spendDetail == "UniquePiece"))
                    .Where(gemUpg => gemUpg == true)
                    .Subscribe(_ => ProgressCurrentAmount(1))
                    .AddTo(root);

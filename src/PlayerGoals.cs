@@ -166,7 +166,7 @@ public class PlayerGoals : IInitializable {
 	void CreatePlayerGoalStateForSlot(int slot, string previousGoal = "") {
 		string goalID = string.Empty;
 		//after installing the game, use a first goal for slot 1,2,3
-		if(player.PlayerGoalsCompleted == 0){
+		if(player.PlayerGoalsCompleted == 0 && previousGoal == string.Empty){
 			goalID = getFirstGoalIDForSlot(slot);
 		}
 		if(goalID == string.Empty){

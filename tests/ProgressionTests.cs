@@ -175,6 +175,26 @@ public class ProgressionTests
     }
 
     [Fact]
+    public void AGoalSkippedBeforeAnyClaimIsReplacedByAnotherGoal()
+    {
+        using (var scene = new MainScene())
+        {
+            var game = scene.Resolve<GameService>();
+            var goals = OpenDailyGoals(scene, game);
+            Assert.Equal("prestigeX1_slot1", goals.CurrentGoals.Single(g => g.Data.Slot == 1).Data.id);
+            scene.Tap(Card(1).SkipGoalButton);
+
+            EngineHost.Pause(true);
+            scene.Later(TimeSpan.FromHours(13));
+            EngineHost.Pause(false);
+            scene.Frames(3);
+            var slot1 = goals.CurrentGoals.Single(g => g.Data.Slot == 1);
+            Assert.NotEqual("prestigeX1_slot1", slot1.Data.id);
+            Assert.False(slot1.State.ClaimedOrSkipped);
+        }
+    }
+
+    [Fact]
     public void TheNinthClaimMakesTheMegaRewardWhichStartsTheRainbow()
     {
         using (var scene = new MainScene())

@@ -84,7 +84,7 @@ public class InitializerInstaller : AbstractDependencyInstaller
 				return saveLoad.JSONToBaseData(data);
 			}
 			catch ( Exception e ) {
-				Debuggable.debug( this, "Caught serializationException: " + e.Message + " while reading save game. Resetting save.");
+				Debuggable.debug( this, "Caught serializationException: " + e.Message + " while reading save game.");
 				Debug.Log("STACK: "+e.StackTrace);
 				// Any read, decrypt or parse failure leaves the save file as it is: the save's own
 				// loader reads it, or its backup, and else starts a new player without writing it.

@@ -59,7 +59,7 @@ public class CardManager : MonoBehaviour
 
     /// <summary>
     /// Call once after data is set; every subscription is tied to this component's lifetime through
-    /// AddTo.
+    /// AddTo or TakeUntilDestroy.
     /// </summary>
     public void Init()
     {
@@ -86,15 +86,15 @@ public class CardManager : MonoBehaviour
 
         //enable / disable grid buttons
         data.UnlockedPieces.ObserveCountChanged(true)
-            .Select(c => { return c > 0 || data.CardLevels.Value == CardLevel.Locked; })
+            .CombineLatest(data.CardLevels, (c, level) => { return c > 0 || level == CardLevel.Locked; })
             .DistinctUntilChanged()
             .Subscribe(showGrid => { Grid.SetActive(showGrid); })
             .AddTo(this);
 
-        // Each level change rebuilds the mask grids; ToReactiveProperty replays the latest grid to
-        // the combines below.
-        ReactiveProperty<GameObject> bgMasks = data.CardLevels.Select(level => ChangeMasks(BgMask, level, "Bg")).ToReactiveProperty();
-        ReactiveProperty<GameObject> fgMasks = data.CardLevels.Select(level => ChangeMasks(FgMask, level, "Fg")).ToReactiveProperty();
+        // Each level change rebuilds the mask grids until this card is destroyed; ToReactiveProperty
+        // replays the latest grid to the combines below.
+        ReactiveProperty<GameObject> bgMasks = data.CardLevels.TakeUntilDestroy(this).Select(level => ChangeMasks(BgMask, level, "Bg")).ToReactiveProperty();
+        ReactiveProperty<GameObject> fgMasks = data.CardLevels.TakeUntilDestroy(this).Select(level => ChangeMasks(FgMask, level, "Fg")).ToReactiveProperty();
 
         // The true argument makes the count stream emit immediately, so masks get set even before
         // any piece is unlocked.

@@ -157,6 +157,34 @@ public class FarmTests
     }
 
     [Fact]
+    public void ACropCardInTheMenuFollowsItsLevelUntilTheMenuDropsIt()
+    {
+        using (var scene = new MainScene())
+        {
+            Unlock(scene, "Carrots", "Carrots");
+            Give(scene, RewardType.addToCoins, 100);
+            scene.Tap(Plot(scene, "Cows").PlotButton.gameObject);
+            var sheep = GameObject.Find("HUD/SafeAreaPanel/menus/ChooseCropMenu/cardContainer/CardSheep").GetComponent<CardManager>();
+            Assert.True(sheep.Grid.activeSelf);
+
+            // Out of Locked with no pieces yet: the grid goes.
+            Give(scene, RewardType.levelsToCrop, 1, "Sheep");
+            Assert.False(sheep.Grid.activeSelf);
+
+            // Choosing a crop drops the cards; a later level builds nothing on the dropped one.
+            scene.Tap("HUD/SafeAreaPanel/menus/ChooseCropMenu/cardContainer/CardCows");
+            scene.Frames(2);
+            Assert.True(sheep == null);
+            Give(scene, RewardType.levelsToCrop, 1, "Sheep");
+            scene.Frames(1);
+            foreach (var mask in new[] { sheep.BgMask, sheep.FgMask })
+            {
+                Assert.All(mask.transform.Cast<Transform>(), piece => Assert.True(piece == null));
+            }
+        }
+    }
+
+    [Fact]
     public void TheCashUpgradeListShowsTheNextUpgradesAndBuysFromItsRow()
     {
         using (var scene = new MainScene())

@@ -49,10 +49,11 @@ class UpgradeDelegate : IInitializable
 		UpgradeMgrs = UpgradeMgrsChange.Select (_ => mgrs (UpgradeContainer)).ToReactiveProperty ();
 
 		// always show the next not bought upgrade
-		UpgradeItems.ObserveAdd ().Select (e => nextNotOwnedUpgradesList ().LastOrDefault ()).Where (e => e != null)
+		UpgradeItems.ObserveAdd ().Select (e => nextNotOwnedUpgradesList ().ElementAtOrDefault (UpgradesShown - 1)).Where (e => e != null)
 			.Subscribe (nxt => {
-				// LastOrDefault picks the item at the end of the shown window; when an owned
-				// upgrade leaves the window, the next one after it moves in.
+				// This picks the item at the end of a full shown window; when an owned upgrade
+				// leaves the window, the next one after it moves in. A window that is no longer
+				// full had nothing left to move in, so its last item already has its row.
 				createListUpgradeItem(nxt);
 			})
 			.AddTo (root);

@@ -216,6 +216,30 @@ public class FarmTests
         }
     }
 
+    [Fact]
+    public void BuyingTheLastSeedUpgradesLeavesOneRowForEachUpgradeLeft()
+    {
+        using (var scene = new MainScene())
+        {
+            var game = scene.Resolve<GameService>();
+            Unlock(scene, "Carrots", "Carrots");
+            Give(scene, RewardType.addToSeeds, 1e8);
+            game.UI.OpenImprovementsMenu();
+            scene.Frames(1);
+            var list = game.UI.SeedUpgradeContainer;
+
+            // Twelve upgrades, the three cheapest shown: ten bought from the top row.
+            for (int i = 0; i < 10; i++)
+            {
+                scene.Tap(list.transform.GetChild(0).gameObject);
+            }
+            Assert.Equal(10, game.Player.SeedUpgradeItems.Count);
+            Assert.Equal(new[] { "player_s5", "player_s6" }, Rows(list));
+            scene.Tap(list.transform.GetChild(0).gameObject);
+            Assert.Equal(new[] { "player_s6" }, Rows(list));
+        }
+    }
+
     [Theory]
     [InlineData(100, false)]
     [InlineData(15, true)]

@@ -279,7 +279,9 @@ public class TutorialManager : MonoBehaviour
             .Select(rm => Observable.Return(rm)
                 .Concat(
                     game.UI.MenuOpen
-                     .Where(m => !m && m_showingFinger.Value) // Close
+                     .Where(m => !m) // Close
+                     .Take(1)
+                     .Where(_ => game.UI.ToggleMenuOn.Value == false) // A toggle menu leaves the finger to its step
                      .Select(_ => "ShowFinger")
                 )
             )

@@ -233,6 +233,27 @@ public class ProgressionTests
         }
     }
 
+    [Fact]
+    public void AMenuOpenedOverTheTutorialFingerTakesItAwayAndTheBackKeyBringsItBack()
+    {
+        using (var scene = new MainScene())
+        {
+            var game = scene.Resolve<GameService>();
+            Animator finger = scene.Find<TutorialManager>().FingerAnimator;
+            scene.Frames(1);
+            // The animator has taken the step's show.
+            finger.ResetTrigger("ShowFinger");
+
+            game.UI.OpenMenu(game.UI.menus.transform.Find("settingsMenu").gameObject);
+            Assert.True(finger.GetBool("RemoveFinger"));
+            finger.ResetTrigger("RemoveFinger");
+            EngineHost.PressKey(KeyCode.Escape);
+            scene.Frames(1);
+            Assert.False(game.UI.MenuOpen.Value);
+            Assert.True(finger.GetBool("ShowFinger"));
+        }
+    }
+
     // A scene whose Settings point the time service at the server stand-in (or timeUrl), and whose
     // months all end with Sheep as the new crop; it waits for the first time sync to end.
     static void Daily(Action<MainScene, DailyLoginService> body, string timeUrl = null)

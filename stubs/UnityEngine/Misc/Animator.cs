@@ -72,6 +72,17 @@ namespace UnityEngine
             QueueEvents(name);
         }
 
+        public void ResetTrigger(string name)
+        {
+            triggers.Remove(name);
+        }
+
+        // A trigger reads as a bool parameter: set until reset.
+        public bool GetBool(string name)
+        {
+            return triggers.Contains(name);
+        }
+
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             started = true;

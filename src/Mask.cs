@@ -44,10 +44,10 @@ public class ParentMask : MonoBehaviour
 		var spriteHeight = myTransform.sizeDelta.y/parentTransform.sizeDelta.y*sourceH;
 		var parentRect = parentTransform.rect;
 		var pivot = myTransform.pivot;
-		// The child's offset from the parent's left edge, less the pivot share of the crop width,
+		// The child's offset from the parent's left edge, less the pivot share of its own width,
 		// is mapped to source pixels and added to the sprite's origin in the texture.
-		var x = sourceRect.x + ((myTransform.localPosition.x - parentTransform.rect.x - pivot.x*spriteWidth) / parentRect.width * sourceW);
-		var y = sourceRect.y + ((myTransform.localPosition.y - parentTransform.rect.y - pivot.y*spriteHeight) / parentRect.height * sourceH);
+		var x = sourceRect.x + ((myTransform.localPosition.x - parentTransform.rect.x - pivot.x*myTransform.sizeDelta.x) / parentRect.width * sourceW);
+		var y = sourceRect.y + ((myTransform.localPosition.y - parentTransform.rect.y - pivot.y*myTransform.sizeDelta.y) / parentRect.height * sourceH);
 		//make sure we don't go out of source bounds
 		x = Mathf.Max(0, Mathf.Min(x, textureW));
 		y = Mathf.Max(0, Mathf.Min(y, textureH));

@@ -27,7 +27,7 @@ public class ProviderManager : MonoBehaviour {
 		// Shows the elapsed seconds before the result, e.g. "5 <result>", and clears it after 30
 		// s.
 		showResult = provider.Show ().Select (r => Observable.Concat (
-			Observable.Concat(Observable.Return(0L), Observable.Interval(TimeSpan.FromSeconds(1)))
+			Observable.Concat(Observable.Return(0L), Observable.Interval(TimeSpan.FromSeconds(1)).Select(i => i + 1))
 				.Select(i => i + " " + r )
 				.TakeUntil(Observable.Timer(TimeSpan.FromSeconds(30))),
 			Observable.Return(string.Empty) 

@@ -343,7 +343,7 @@ public class UIManager : MonoBehaviour
                      	.AddTo(this);
 
 	// Shows the harvest that comes next: with HarvestsDone at 2 the text is built with 3.
-	game.Player.HarvestsDone.Subscribe(harvestNumber => {m_harvestSeasonText.text = localization.Text("CODE.Harvest.NewHarvest.Text",game.Player.HarvestsDone.Value + 1);});
+	game.Player.HarvestsDone.Subscribe(harvestNumber => {m_harvestSeasonText.text = localization.Text("CODE.Harvest.NewHarvest.Text",game.Player.HarvestsDone.Value + 1);}).AddTo(this);
 
     game.OfferOn.
         Subscribe( offerOn => ShowOfferButton.Value = offerOn).AddTo(this);

@@ -78,10 +78,11 @@ public class loadingManager : MonoBehaviour {
 	}
 
 	bool CheckForGooglePlayServices() {
-		AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-		AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
-		AndroidJavaClass jc1 = new AndroidJavaClass("gpsplugin.selnevan.com.gpscheck.GPSChecker");
-		return jc1.CallStatic<bool>("checkPlayServices", jo);
+		using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
+		using (AndroidJavaClass jc1 = new AndroidJavaClass("gpsplugin.selnevan.com.gpscheck.GPSChecker")) {
+			return jc1.CallStatic<bool>("checkPlayServices", jo);
+		}
 	}
 		
 	void TryLoad() {

@@ -13,13 +13,18 @@ namespace UnityEngine
         public static bool debug;
     }
 
-    public class AndroidJavaObject
+    public class AndroidJavaObject : IDisposable
     {
         internal readonly string className;
 
         internal AndroidJavaObject(string className)
         {
             this.className = className;
+        }
+
+        // The device here holds no Java reference to release.
+        public void Dispose()
+        {
         }
 
         public T Call<T>(string methodName, params object[] args)

@@ -157,6 +157,34 @@ public class FarmTests
     }
 
     [Fact]
+    public void ACropCardInTheMenuFollowsItsLevelUntilTheMenuDropsIt()
+    {
+        using (var scene = new MainScene())
+        {
+            Unlock(scene, "Carrots", "Carrots");
+            Give(scene, RewardType.addToCoins, 100);
+            scene.Tap(Plot(scene, "Cows").PlotButton.gameObject);
+            var sheep = GameObject.Find("HUD/SafeAreaPanel/menus/ChooseCropMenu/cardContainer/CardSheep").GetComponent<CardManager>();
+            Assert.True(sheep.Grid.activeSelf);
+
+            // Out of Locked with no pieces yet: the grid goes.
+            Give(scene, RewardType.levelsToCrop, 1, "Sheep");
+            Assert.False(sheep.Grid.activeSelf);
+
+            // Choosing a crop drops the cards; a later level builds nothing on the dropped one.
+            scene.Tap("HUD/SafeAreaPanel/menus/ChooseCropMenu/cardContainer/CardCows");
+            scene.Frames(2);
+            Assert.True(sheep == null);
+            Give(scene, RewardType.levelsToCrop, 1, "Sheep");
+            scene.Frames(1);
+            foreach (var mask in new[] { sheep.BgMask, sheep.FgMask })
+            {
+                Assert.All(mask.transform.Cast<Transform>(), piece => Assert.True(piece == null));
+            }
+        }
+    }
+
+    [Fact]
     public void TheCashUpgradeListShowsTheNextUpgradesAndBuysFromItsRow()
     {
         using (var scene = new MainScene())
@@ -185,6 +213,30 @@ public class FarmTests
             game = SaveAndLoad(scene);
             Assert.Contains(game.Player.CashUpgradeItems, i => i.id == "Carrots_c1");
             Assert.Equal(new[] { "Carrots_c2", "Carrots_c3", "player__g1" }, Rows(game.UI.UpgradeContainer));
+        }
+    }
+
+    [Fact]
+    public void BuyingTheLastSeedUpgradesLeavesOneRowForEachUpgradeLeft()
+    {
+        using (var scene = new MainScene())
+        {
+            var game = scene.Resolve<GameService>();
+            Unlock(scene, "Carrots", "Carrots");
+            Give(scene, RewardType.addToSeeds, 1e8);
+            game.UI.OpenImprovementsMenu();
+            scene.Frames(1);
+            var list = game.UI.SeedUpgradeContainer;
+
+            // Twelve upgrades, the three cheapest shown: ten bought from the top row.
+            for (int i = 0; i < 10; i++)
+            {
+                scene.Tap(list.transform.GetChild(0).gameObject);
+            }
+            Assert.Equal(10, game.Player.SeedUpgradeItems.Count);
+            Assert.Equal(new[] { "player_s5", "player_s6" }, Rows(list));
+            scene.Tap(list.transform.GetChild(0).gameObject);
+            Assert.Equal(new[] { "player_s6" }, Rows(list));
         }
     }
 

@@ -508,6 +508,8 @@ public class FacebookService : IInitializable
 			
 			if (result.Error != null)
 			{				
+				// The ID is reported as done all the same, so the next pending friend loads.
+				OneNewFriendDataFetched.SetValueAndForceNotify(id);
 				return;
 			}
 
@@ -536,10 +538,11 @@ public class FacebookService : IInitializable
 
 	void FriendPictureCallback(string url, FriendFarmer f, Texture texture, PlotManager pm, bool refreshGiftingUI = false)
 	{
-		// A failed download retries the same URL right away, with no limit.
+		// A failed download leaves the friend out, and the ID is reported as done so the next
+		// pending friend loads.
 		if (texture == null)
 		{
-			LoadFriendFarmerPictureAPI(url, f, pm, refreshGiftingUI);
+			OneNewFriendDataFetched.SetValueAndForceNotify(f.Id);
 			return;
 		}
 		
@@ -589,15 +592,16 @@ public class FacebookService : IInitializable
 					game.SaveFriendPictureToFile(x.texture, id);
 					callback();
 			},
-			ex => LoadFriendPictureFromFBIDTOFile(id, imgurl, callback)
+			ex => callback()
 		).AddTo(root);
 	}
 	
 	void ProfilePictureCallback(string url, Texture texture)
 	{
+		// A failed download leaves the picture out; the gifts are fetched all the same.
 		if (texture == null)
 		{
-			LoadPictureAPI(url);
+			GetAllRequests();
 			return;
 		}
 		
@@ -626,9 +630,13 @@ public class FacebookService : IInitializable
 
 	void GiftWithDirectRequestAPI(string to, string giftID, string message = "Surprise Gift", string title = "Surprise Gift!", FacebookDelegate<IAppRequestResult> callback = null)
 	{
-		// An empty recipient list sends nothing, and the callback is never called for it.
+		// An empty recipient list sends nothing, and the callback is told so with no result.
 		if (to == string.Empty)
 		{
+			if (callback != null)
+			{
+				callback(null);
+			}
 			return;
 		}
 		
@@ -803,7 +811,7 @@ public class FacebookService : IInitializable
 		Subject<bool> queries = new Subject<bool>();
 
 		// Friends are visited one at a time. Each step waits for queries, which fires after a
-		// picture is saved, or at once when the file already exists.
+		// picture is saved or fails to load, or at once when the file already exists.
 		observable.
 			Zip(queries.StartWith(true), (friend, flag) => friend).
 				Subscribe((friend => {

@@ -104,6 +104,43 @@ public class FacebookTests : IDisposable
         Assert.Empty(scene.Resolve<GiftingService>().ReceiveItems);
     }
 
+    // A picture URL whose download fails: the file is not there.
+    string Missing()
+    {
+        return new Uri(Path.Combine(scene.Dir, "missing.png")).AbsoluteUri;
+    }
+
+    [Fact]
+    public void FriendsWhoseLookupOrPictureFailsAreLeftOutAndTheOtherFriendsAndGiftsStillLoad()
+    {
+        FB.Graph.Player.PictureUrl = Missing();
+        FB.Graph.Friends.Add(new GraphUser { Id = "2004", FirstName = "Eve", Installed = true, PictureUrl = Missing() });
+        FB.Graph.Friends.Add(new GraphUser { Id = "2005", FirstName = "Fay", Installed = true });
+        scene.Find<FacebookManager>().LoginFromFarmersDialog();
+        // Cy leaves before the game asks for him: his lookup fails.
+        FB.Graph.Friends.RemoveAll(f => f.Id == "2002");
+
+        Until(() => game.Player.FriendFarmers.ContainsKey("2005") && gifting.SendItems.Count == 2);
+        Assert.Equal(new[] { "2001", "2005" }, game.Player.FriendFarmers.Keys.OrderBy(k => k));
+        scene.Find<UIManager>().OpenMoleMenu();
+        scene.Frames(2);
+        Assert.Equal(new[] { "11_1001", "12_1001" }, Row("2001").Gift.GiftIDs);
+    }
+
+    [Fact]
+    public void TheFriendPictureSyncGoesOnPastAPictureThatFailsToLoad()
+    {
+        // Friend farmers that came with the save from another device, without their pictures.
+        game.Player.FBId.Value = "1001";
+        game.Player.FriendFarmers.Add("2001", new FriendFarmer("2001", "Bea", true));
+        game.Player.FriendFarmers.Add("2002", new FriendFarmer("2002", "Cy", true));
+        FB.Graph.Friends[0].PictureUrl = Missing();
+
+        scene.Find<FacebookManager>().LoginFromFarmersDialog();
+        Until(() => File.Exists(Path.Combine(scene.Dir, "2002.png")));
+        Assert.False(File.Exists(Path.Combine(scene.Dir, "2001.png")));
+    }
+
     [Fact]
     public void TheCloudSyncDialogLogsInAFirstTimePlayerAndUploadsTheSave()
     {

@@ -103,6 +103,7 @@ public class GameService : IInitializable
             )
             .Select(_ => Application.internetReachability != NetworkReachability.NotReachable)
             .DistinctUntilChanged()
+            .TakeUntilDestroy(GameObject.Find ("Farm"))
             .ToReactiveProperty();
 
         lastSecsAwayFromGame = 0;
@@ -543,10 +544,10 @@ public class GameService : IInitializable
                         .TimerFrame (1)
                         .Subscribe (_ => {
                             // LastSaved is stored as UTC ticks. If the clock has moved backwards,
-                            // secs comes out negative.
+                            // no time has passed.
                             TimeSpan difference = new TimeSpan(timeService.NowUTC().Ticks - Player.LastSaved);
 
-                            float secs = (float)difference.TotalSeconds;
+                            float secs = Mathf.Max(0, (float)difference.TotalSeconds);
 
                             AdvanceGame (secs);
                         });
@@ -868,15 +869,15 @@ public class GameService : IInitializable
         try {
             // Save as PNG for transparency
             m_IO.SaveTexture2DAsPNG (tex, FBID + ".png");
-
-            // Release the texture's memory
-            GameObject.Destroy(tex);
         } catch (Exception e) {
             Debuggable.debug (
                 this,
                 "Caught exception " + e.Message +
                 " while trying to save and release profile picture texture for " + FBID
             );
+        } finally {
+            // Release the texture's memory
+            GameObject.Destroy(tex);
         }
     }
 

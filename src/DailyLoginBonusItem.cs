@@ -140,7 +140,7 @@ public class DailyLoginBonusItem : MonoBehaviour
         if (Day == 24) {
             
             // Update animator to reflect state immediatly when day 24 UI pop ups
-            AnimatorReady.SelectMany(_ => this.OnEnableAsObservable())
+            AnimatorReady.Where(ready => ready).SelectMany(_ => this.OnEnableAsObservable())
                 .Subscribe(_ =>
                 {
                     Animator.SetTrigger("LoginItemLastDay");
@@ -156,7 +156,7 @@ public class DailyLoginBonusItem : MonoBehaviour
         } else {
             
             // Show selected frame
-            AnimatorReady.SelectMany(_ => daily.CurrentSelected)
+            AnimatorReady.Where(ready => ready).SelectMany(_ => daily.CurrentSelected)
             .Where(selected => selected == this)
             .Subscribe(_ =>
             {
@@ -167,7 +167,7 @@ public class DailyLoginBonusItem : MonoBehaviour
         }
 
         // Item selected and claim has happned
-        AnimatorReady.SelectMany(_ => daily.DailyClaimed)
+        AnimatorReady.Where(ready => ready).SelectMany(_ => daily.DailyClaimed)
             .Where(claimed => daily.CurrentSelected.Value == this && !claimed.Purchased)
             .Subscribe(_ =>
             {

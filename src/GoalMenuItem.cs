@@ -203,12 +203,17 @@ public class GoalMenuItem : MonoBehaviour
     }
 
     /// <summary>
-    /// The reward is given at once. The cooldown and the unclaimed count wait 0.75 s, so the exit
-    /// animation plays before the card switches to its cooldown view.
+    /// The reward is given and the goal marked claimed at once, so a second tap gives nothing. The
+    /// cooldown and the unclaimed count wait 0.75 s, so the exit animation plays before the card
+    /// switches to its cooldown view.
     /// </summary>
     public void CompleteGoal() {
+        if (item.State.ClaimedOrSkipped) {
+            return;
+        }
         Debuggable.debug(this, "CompleteGoal");
         goals.GiveRewardForGoal(item);
+        item.State.ClaimedOrSkipped = true;
         CardAnimator.SetTrigger("GoalExit");
 
         Observable.Return(true)

@@ -153,6 +153,24 @@ public class ProgressionTests
     }
 
     [Fact]
+    public void ASecondTapBeforeTheCardLeavesPaysTheGoalOnce()
+    {
+        using (var scene = new MainScene())
+        {
+            var game = scene.Resolve<GameService>();
+            var goals = OpenDailyGoals(scene, game);
+            ReachThePlantGoal(scene, game);
+            scene.Tap(Card(3).CompleteGoalButton.gameObject);
+            scene.Tap(Card(3).CompleteGoalButton.gameObject);
+            Thread.Sleep(800);
+            scene.Frames(10);
+            Assert.Equal(game.settings.GoalHardXP, game.Player.Experience.Value);
+            Assert.Equal(1, game.Player.MegaPlayerGoalStep.Value);
+            Assert.Equal(0, goals.UnClaimedGoalRewards.Value);
+        }
+    }
+
+    [Fact]
     public void TheNinthClaimMakesTheMegaRewardWhichStartsTheRainbow()
     {
         using (var scene = new MainScene())

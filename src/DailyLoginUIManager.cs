@@ -407,9 +407,9 @@ public class DailyLoginUIManager : MonoBehaviour {
 		if (m_OfferMainGameObject != null) {
 			m_OfferMainGameObject.DestroyAndNotify ();
 		}
-		// Keys run 1 to Count, which holds because slots are filled from 1 upward with no gaps.
-		for (int i = 1; i <= m_offerExtraGameObject.Count; i++) {
-			m_offerExtraGameObject[i].DestroyAndNotify ();
+		// A reward type without a case leaves its slot empty, so the keys can have gaps.
+		foreach (GameObject extra in m_offerExtraGameObject.Values) {
+			extra.DestroyAndNotify ();
 		}
 		m_offerExtraGameObject.Clear ();
 	}

@@ -252,8 +252,9 @@ public class ProgressionTests
     }
 
     // A scene whose Settings point the time service at the server stand-in (or timeUrl), and whose
-    // months all end with Sheep as the new crop; it waits for the first time sync to end.
-    static void Daily(Action<MainScene, DailyLoginService> body, string timeUrl = null)
+    // months all end with Sheep as the new crop (unless config caches other tables); it waits for
+    // the first time sync to end.
+    static void Daily(Action<MainScene, DailyLoginService> body, string timeUrl = null, Action config = null)
     {
         var server = new CloudServer(0);
         server.Start();
@@ -264,6 +265,10 @@ public class ProgressionTests
             {
                 new StringCache().Cache("Settings", "{\"CloudSyncUrl\":\"" + server.Url + "\",\"TimeServiceUrl\":\"" + (timeUrl ?? server.Url + "time") + "\"}");
                 new StringCache().Cache("Config/cropRewards", "crop1\tcrop2\tcrop3\tnewCrop" + months);
+                if (config != null)
+                {
+                    config();
+                }
             }))
             {
                 var daily = scene.Resolve<DailyLoginService>();
@@ -316,6 +321,40 @@ public class ProgressionTests
             Assert.Equal(1, scene.Resolve<PlayerData>().DailyLoginStep.Value);
             Assert.False(daily.ClaimAvailable.Value);
         });
+    }
+
+    // A bundle whose first extra (none) has no offer slot: each new month's crop rebuilds the offer.
+    [Fact]
+    public void ANewMonthsCropRebuildsTheOfferAroundAnExtraWithoutASlot()
+    {
+        Daily((scene, daily) =>
+        {
+            var bundle = IAPService.Items[DailyLoginService.NewPlotIAPid];
+            var extras = bundle.ExtraRewards;
+            bundle.ExtraRewards = new[] { Reward.parseReward("noneX1") }.Concat(extras.Skip(1)).ToList();
+            try
+            {
+                var game = scene.Resolve<GameService>();
+                game.UI.OpenDailyLoginBonusMenu();
+                var offer = game.UI.DailyCropBuyMenu.transform;
+                foreach (var crop in new[] { "Wheat", "Sheep" })
+                {
+                    // The next sync answers a month later, as the debug menu's added days do.
+                    daily.TimeSyncStatus.Value = DailyLoginService.SyncStatus.Syncing;
+                    daily.CurrentDateTime.Value = daily.CurrentDateTime.Value.AddMonths(1);
+                    daily.TimeSyncStatus.Value = DailyLoginService.SyncStatus.Success;
+                    scene.Frames(5);
+                    Assert.NotNull(GameObject.Find(Menus + "DailyLoginMenu/SuccesfullyLoaded"));
+                    Assert.Equal(crop, offer.Find("CropNameForBuyPopup").GetComponent<Text>().text);
+                    Assert.Equal(new[] { 0, 1, 1, 1 }, Enumerable.Range(1, 4).Select(i => offer.Find("OfferResource" + i + "Transform").childCount).ToArray());
+                }
+            }
+            finally
+            {
+                bundle.ExtraRewards = extras;
+            }
+        }, config: () => new StringCache().Cache("Config/cropRewards", "crop1\tcrop2\tcrop3\tnewCrop" + string.Concat(Enumerable.Range(1, 12)
+            .Select(m => "\nCarrots\tCows\tPigs\t" + ((m - DateTime.UtcNow.Month) % 2 == 0 ? "Sheep" : "Wheat")))));
     }
 
     [Fact]

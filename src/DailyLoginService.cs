@@ -173,7 +173,7 @@ public class DailyLoginService : IInitializable
 			        .AddTo(root);
 
 		// Buying stays available while at least two steps remain, or on the last step once today's
-		// claim is used. With MAX_STEPS 24 and step 22 it is false while the claim is open and
+		// claim is used. With MAX_STEPS 24 and step 23 it is false while the claim is open and
 		// true after it.
 		var canBuyCropLater = ClaimAvailable.Select(avail => MAX_STEPS > player.DailyLoginStep.Value + 1 || (player.DailyLoginStep.Value + 1 == MAX_STEPS && !avail));
 		canBuyCropLater.Subscribe(buyAvail => BuyCropAvailable.Value = buyAvail).AddTo(root);

@@ -216,8 +216,8 @@ public class DebugMenuManager : MonoBehaviour
   {
     long currentLevel = game.PlayerXp.CurrentLevel.Value.level;
     long nextLevel = game.PlayerXp.NextLevel.Value.level;
-    // The level numbers are passed straight on as an XP amount. For example, going from level 4 to
-    // level 5 gives 1.
+    // A level's value is the XP that reaches it, so the gap between the two thresholds is the XP
+    // that raises the player one level.
     long levelDif = nextLevel - currentLevel;
 
     rewards.GiveReward(

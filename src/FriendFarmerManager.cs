@@ -185,7 +185,8 @@ public class FriendFarmerManager : MonoBehaviour {
 		/// (1.5 s), boat exits, 2 s, then free textures.
 		/// </summary>
 		private IEnumerator EnterWorld(string id, string plotName, float waitMin = 0.0f, float waitMax = 1){
-			// If the friend or plot is gone, nothing runs and the in-world flag stays true.
+			// If the friend or plot is gone, no one visits and the in-world flag is cleared after
+			// the wait, so the next friend can come.
 			if(game.Player.FriendFarmers.ContainsKey(id) && game.Plots.ContainsKey(plotName)){
 			var pm = game.Plots[plotName].GetComponent<PlotManager>();
 
@@ -244,6 +245,9 @@ public class FriendFarmerManager : MonoBehaviour {
 						this.m_friendInWorld.Value = false;
 					})
 					.AddTo(this);
+			} else {
+				yield return new WaitForSeconds(UnityEngine.Random.Range(waitMin,waitMax));
+				this.m_friendInWorld.Value = false;
 			}
 	}
 

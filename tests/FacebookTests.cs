@@ -183,6 +183,24 @@ public class FacebookTests : IDisposable
     }
 
     [Fact]
+    public void AFriendOnAPlotWhoIsNotInTheFriendListKeepsNoOneFromVisiting()
+    {
+        scene.Tap(game.Plots["Carrots"].GetComponent<PlotManager>().PlotButton.gameObject);
+        scene.Tap("HUD/SafeAreaPanel/menus/ChooseCropMenu/cardContainer/CardCarrots");
+        // The crop menu closes a frame later and shows the farm again.
+        scene.Frames(1);
+        // 2009 farms the carrots but is not in the player's friend list.
+        var carrots = game.Plots["Carrots"].GetComponent<PlotManager>();
+        carrots.State.FriendFarmers.Add("2009");
+        scene.Find<FacebookManager>().LoginFromFarmersDialog();
+        Until(() => game.Player.FriendFarmers.Count == 2);
+
+        game.AddFriendFarmer(game.Player.FriendFarmers["2001"], carrots, false);
+        // A friend who visits sends a heart to the plot.
+        Until(() => scene.Find<SlerpHeartParticle>() != null);
+    }
+
+    [Fact]
     public void SendingToAllStampsAndSavesEachFriendAndTheCooldownHolds()
     {
         LogInAndOpenMailbox();

@@ -134,6 +134,7 @@ public class GemShopManager : IInitializable {
         }
 
         if (game.SpendFunds(new BigDouble(item.Price), CurrencyType.Gem, "GemShopPurchase", item.rewardType.ToString())) {
+            bool refunded = false;
             //Grant rewards as per item details
             switch (item.rewardType) {
                 case GemRewardType.profitX3:
@@ -170,10 +171,12 @@ public class GemShopManager : IInitializable {
                 case GemRewardType.goldenGacha:
                     string message = "";
                     // If the unique piece cannot be bought, the gems just spent are given back
-                    // through the reward service, and a connection notice is shown.
+                    // through the reward service, a connection notice is shown and no golden item
+                    // is unlocked.
                     if (!gacha.BuyUniquePiece()) {
                         message = loc.Text("Main.notification.checkConnection");
                         rewards.GiveReward(new Reward { Type = RewardType.addToGems, Amount = new BigDouble(item.Price)}, IncomeType.GemShopPurchase);
+                        refunded = true;
                     } else {
                         message = loc.Text(item.thankYouLocKey);
                     }
@@ -182,7 +185,7 @@ public class GemShopManager : IInitializable {
             }
 
             //Add to golden item Ids and refresh shop for each non general purchase
-            if (item.worldObject != ObType.None) {
+            if (item.worldObject != ObType.None && !refunded) {
                 // The Contains check keeps each golden ID in the list only once. GemMenuItem
                 // badges react to Add, so a repeat would fire again.
                 if (!game.Player.UnlockedGoldenItemIDs.Contains(item.worldObject.ToString())) {

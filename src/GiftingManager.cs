@@ -139,10 +139,11 @@ public class GiftingManager : MonoBehaviour {
 	        .Subscribe(_ => ToggleBlockingState(false))
 	        .AddTo(this);
 	    // Unblocking waits one frame while blocking applies at once, so a block and unblock in the
-	    // same frame cannot leave buttons clickable in between.
+	    // same frame cannot leave buttons clickable in between; a block since then keeps them off.
 	    gifting.BlockingState
 	        .Where(blocking => !blocking)
 	        .DelayFrame(1)
+	        .Where(_ => !gifting.BlockingState.Value)
             .Subscribe(_ => ToggleBlockingState(true))
             .AddTo(this);
 

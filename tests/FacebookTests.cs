@@ -183,6 +183,25 @@ public class FacebookTests : IDisposable
     }
 
     [Fact]
+    public void OpeningAllRightAfterAGiftOpenedKeepsTheMailboxLocked()
+    {
+        LogInAndOpenMailbox();
+        var mailbox = scene.Find<GiftingManager>();
+        Row("mole").OpenOne();
+        Until(() => !gifting.BlockingState.Value);
+
+        // In the frame the developer's gift is done, before the tabs come back.
+        mailbox.OpenAllGifts();
+        scene.Frames(2);
+        Assert.True(gifting.BlockingState.Value);
+        Assert.False(mailbox.InboxToggle.interactable);
+        Assert.False(mailbox.SendboxToggle.interactable);
+        Until(() => !gifting.BlockingState.Value);
+        scene.Frames(2);
+        Assert.True(mailbox.InboxToggle.interactable);
+    }
+
+    [Fact]
     public void AFriendOnAPlotWhoIsNotInTheFriendListKeepsNoOneFromVisiting()
     {
         scene.Tap(game.Plots["Carrots"].GetComponent<PlotManager>().PlotButton.gameObject);

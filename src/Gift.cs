@@ -39,8 +39,7 @@ public class GiftData
 {
 	public Reward reward;
 	/// <summary>
-	/// Relative roll weight; each gift spans weight + 1 values, so a weight of 0 still gives one
-	/// value.
+	/// Relative roll weight; each gift spans weight values, so a weight of 0 is never drawn.
 	/// </summary>
 	public int weight;
 

@@ -77,12 +77,12 @@ public class GiftingService : IInitializable
 			if (m_giftRandomizer.Count > 0)
 			{
 				var lastEntry = m_giftRandomizer.Last();
-				// Ranges share no value: with weights 5 and 3 the entries become [1,6] and [7,10],
-				// so each entry spans weight + 1 values.
+				// Ranges share no value: with weights 5 and 3 the entries become [1,5] and [6,8],
+				// so each entry spans weight values, and a weight of 0 spans none.
 				minVal = lastEntry.Item1.Maximum + 1;
 			}
 
-			int maxVal = minVal + data.weight;
+			int maxVal = minVal + data.weight - 1;
 
 			Range<int> minMax = new Range<int>()
 			{

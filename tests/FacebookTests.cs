@@ -202,6 +202,20 @@ public class FacebookTests : IDisposable
     }
 
     [Fact]
+    public void GiftsAreDrawnAsOftenAsTheirWeights()
+    {
+        // Shoeboxes are drawn again below 9 plots.
+        game.Player.MostPlotsUnlocked.Value = 9;
+        const int draws = 200000;
+        var shares = Enumerable.Range(0, draws).Select(_ => gifting.RandomizeGift())
+            .GroupBy(g => g).ToDictionary(g => g.Key, g => (double)g.Count() / draws);
+
+        // The five gifts of the table, whose weights add up to 100.
+        Assert.Equal(5, shares.Count);
+        Assert.All(shares, s => Assert.InRange(s.Value, s.Key.weight / 100.0 - 0.005, s.Key.weight / 100.0 + 0.005));
+    }
+
+    [Fact]
     public void AFriendOnAPlotWhoIsNotInTheFriendListKeepsNoOneFromVisiting()
     {
         scene.Tap(game.Plots["Carrots"].GetComponent<PlotManager>().PlotButton.gameObject);

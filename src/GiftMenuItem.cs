@@ -45,7 +45,11 @@ public class GiftMenuItem : MonoBehaviour {
         if (Gift.SenderType != GiftSenderType.Dev) {
             Name.text = g.FromName;
             // Profile pictures are read from disk by sender ID, and only a 120 by 120 texture
-            // becomes the sprite. Any other size leaves the current sprite in place.
+            // becomes the sprite. Any other size leaves the current sprite in place. A picture
+            // loaded for an earlier gift is destroyed first.
+            if (m_ProfilePicTex != null) {
+                UnityEngine.Object.Destroy(m_ProfilePicTex);
+            }
             m_ProfilePicTex = SaveLoad.LoadPNGAsTexture2D(g.FromID + ".png", 120, 120);
             if (m_ProfilePicTex != null) {
                 if (m_ProfilePicTex.height == 120 && m_ProfilePicTex.width == 120) {
@@ -165,5 +169,12 @@ public class GiftMenuItem : MonoBehaviour {
 
         // ForceNotify makes the event fire even when the same sender's gift was just opened.
         gifting.GiftOpenedFromID.SetValueAndForceNotify(Gift.FromID);
+    }
+
+    void OnDestroy() {
+        // A row removed without being opened still frees the picture it loaded.
+        if (m_ProfilePicTex != null) {
+            UnityEngine.Object.Destroy(m_ProfilePicTex);
+        }
     }
 }

@@ -28,6 +28,9 @@ public class SendGiftMenuItem : MonoBehaviour
 		GiftItm = g;
 		Name.text = g.ToName;
 
+		// A picture loaded for an earlier friend is destroyed before the next one is read.
+		if (m_ProfilePicTex != null)
+			Destroy(m_ProfilePicTex);
 		m_ProfilePicTex = SaveLoad.LoadPNGAsTexture2D(g.ToID + ".png", 120, 120);
 		// The picture is used only when a cached PNG exists and is exactly 120×120; otherwise the
 		// current sprite stays.
@@ -99,5 +102,12 @@ public class SendGiftMenuItem : MonoBehaviour
 			Destroy(m_ProfilePicTex);
 
 		gifting.GiftSentToID.SetValueAndForceNotify(GiftItm.ToID);
+	}
+
+	void OnDestroy()
+	{
+		// A row removed without a send, when the list is rebuilt or cleared, still frees its picture.
+		if (m_ProfilePicTex != null)
+			Destroy(m_ProfilePicTex);
 	}
 }

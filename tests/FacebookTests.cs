@@ -220,6 +220,57 @@ public class FacebookTests : IDisposable
     }
 
     [Fact]
+    public void OpeningAllRightAfterAGiftOpenedKeepsTheMailboxLocked()
+    {
+        LogInAndOpenMailbox();
+        var mailbox = scene.Find<GiftingManager>();
+        Row("mole").OpenOne();
+        Until(() => !gifting.BlockingState.Value);
+
+        // In the frame the developer's gift is done, before the tabs come back.
+        mailbox.OpenAllGifts();
+        scene.Frames(2);
+        Assert.True(gifting.BlockingState.Value);
+        Assert.False(mailbox.InboxToggle.interactable);
+        Assert.False(mailbox.SendboxToggle.interactable);
+        Until(() => !gifting.BlockingState.Value);
+        scene.Frames(2);
+        Assert.True(mailbox.InboxToggle.interactable);
+    }
+
+    [Fact]
+    public void GiftsAreDrawnAsOftenAsTheirWeights()
+    {
+        // Shoeboxes are drawn again below 9 plots.
+        game.Player.MostPlotsUnlocked.Value = 9;
+        const int draws = 200000;
+        var shares = Enumerable.Range(0, draws).Select(_ => gifting.RandomizeGift())
+            .GroupBy(g => g).ToDictionary(g => g.Key, g => (double)g.Count() / draws);
+
+        // The five gifts of the table, whose weights add up to 100.
+        Assert.Equal(5, shares.Count);
+        Assert.All(shares, s => Assert.InRange(s.Value, s.Key.weight / 100.0 - 0.005, s.Key.weight / 100.0 + 0.005));
+    }
+
+    [Fact]
+    public void AFriendOnAPlotWhoIsNotInTheFriendListKeepsNoOneFromVisiting()
+    {
+        scene.Tap(game.Plots["Carrots"].GetComponent<PlotManager>().PlotButton.gameObject);
+        scene.Tap("HUD/SafeAreaPanel/menus/ChooseCropMenu/cardContainer/CardCarrots");
+        // The crop menu closes a frame later and shows the farm again.
+        scene.Frames(1);
+        // 2009 farms the carrots but is not in the player's friend list.
+        var carrots = game.Plots["Carrots"].GetComponent<PlotManager>();
+        carrots.State.FriendFarmers.Add("2009");
+        scene.Find<FacebookManager>().LoginFromFarmersDialog();
+        Until(() => game.Player.FriendFarmers.Count == 2);
+
+        game.AddFriendFarmer(game.Player.FriendFarmers["2001"], carrots, false);
+        // A friend who visits sends a heart to the plot.
+        Until(() => scene.Find<SlerpHeartParticle>() != null);
+    }
+
+    [Fact]
     public void SendingToAllStampsAndSavesEachFriendAndTheCooldownHolds()
     {
         LogInAndOpenMailbox();

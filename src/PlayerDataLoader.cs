@@ -413,21 +413,18 @@ public class PlayerDataLoader : LegacyBaseDataConverter
         // dictionary keyed by id.
         foreach (var pgid in Player.PlayerGoalStates.Keys)
         {
-            if (Player.PlayerGoalStates.ContainsKey(pgid))
-            {
-                var playerGoalState = Player.PlayerGoalStates[pgid];
-                var j_playerGoalState = new JSONObject(JSONObject.Type.OBJECT);
-                j_playerGoalState.AddField("id", playerGoalState.id);
-                j_playerGoalState.AddField("TargetAmount", playerGoalState.TargetAmount.ToString());
-                j_playerGoalState.AddField("CurrentAmount", playerGoalState.CurrentAmount.ToString());
-                j_playerGoalState.AddField("CooldownTimer", playerGoalState.CooldownTimer.Value);
-                j_playerGoalState.AddField("ClaimedOrSkipped", playerGoalState.ClaimedOrSkipped);
-                j_playerGoalState.AddField("GoalSeen", playerGoalState.GoalSeen);
-                j_playerGoalState.AddField("CreatedTimeStamp", playerGoalState.CreatedTimeStamp);
-                j_playerGoalState.AddField("CropName", playerGoalState.CropName);
+            var playerGoalState = Player.PlayerGoalStates[pgid];
+            var j_playerGoalState = new JSONObject(JSONObject.Type.OBJECT);
+            j_playerGoalState.AddField("id", playerGoalState.id);
+            j_playerGoalState.AddField("TargetAmount", playerGoalState.TargetAmount.ToString());
+            j_playerGoalState.AddField("CurrentAmount", playerGoalState.CurrentAmount.ToString());
+            j_playerGoalState.AddField("CooldownTimer", playerGoalState.CooldownTimer.Value);
+            j_playerGoalState.AddField("ClaimedOrSkipped", playerGoalState.ClaimedOrSkipped);
+            j_playerGoalState.AddField("GoalSeen", playerGoalState.GoalSeen);
+            j_playerGoalState.AddField("CreatedTimeStamp", playerGoalState.CreatedTimeStamp);
+            j_playerGoalState.AddField("CropName", playerGoalState.CropName);
 
-                j.AddField(pgid.ToString(), j_playerGoalState);
-            }
+            j.AddField(pgid.ToString(), j_playerGoalState);
         }
         return j;
     }

@@ -99,7 +99,7 @@ public class NotificationService : IInitializable {
 
             // The list index becomes the notification id, keeping ids within 0 to
             // MAX_NOTIFICATIONS-1.
-            foreach(kg<Message, int> locNotPair in generatedMessages.Select((message, i) => new kg<Message, int>(message, i))) {
+            foreach(IndexedMessage<Message, int> locNotPair in generatedMessages.Select((message, i) => new IndexedMessage<Message, int>(message, i))) {
                 var builder = new NotificationBuilder( locNotPair.i,
                                                     "Idle Farming Empire",
                                                     locNotPair.message.text );

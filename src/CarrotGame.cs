@@ -12,7 +12,7 @@ using Firebase.Analytics;
 /// </summary>
 public class FundsSpent {
 	public BigDouble price;
-	public CurrencyType c;
+	public CurrencyType currency;
 	public string spendType;
 	public string spendDetail;
 
@@ -26,7 +26,7 @@ public class FundsSpent {
 	public Dictionary<string, string> asDictionary() {
 		var dict = new Dictionary<string, string>();
 		dict.Add("SpendAmount", price.ToString());
-		dict.Add("SpendCurrency", c.ToString());
+		dict.Add("SpendCurrency", currency.ToString());
 		dict.Add("SpendType", spendType);
 		dict.Add("SpendDetail", spendDetail);
 		return dict;
@@ -38,7 +38,7 @@ public class FundsSpent {
 /// </summary>
 public class FundsGained {
 	public BigDouble funds;
-	public CurrencyType c;
+	public CurrencyType currency;
 	public string incomeType;
 	public string incomeDetail;
 
@@ -48,7 +48,7 @@ public class FundsGained {
 	public Dictionary<string, string> asDictionary() {
 		var dict = new Dictionary<string, string>();
 		dict.Add("IncomeAmount", funds.ToString());
-		dict.Add("IncomeCurrency", c.ToString());
+		dict.Add("IncomeCurrency", currency.ToString());
 		dict.Add("IncomeType", incomeType);
 		dict.Add("IncomeDetail", incomeDetail);
 		return dict;

@@ -578,7 +578,7 @@ public class GachaBoxManager : MonoBehaviour
             // The price raise after a successful spend means each coin box costs
             // CoinGachaMultiplier times the last one, such as 1e6 then 2e6 with a multiplier of 2.
             NewGachaBoxes.Value = new BoxGained(1, eBoxType.normal, eGainType.coinPurchase, "Gacha_" + BigString.ToString(g.Player.CoinGachaPrice.Value, 2));
-			g.Spend.Value = new FundsSpent{price = 1, c = CurrencyType.Gacha, spendType="OpenGacha", spendDetail="CoinGachaBox"}; 
+			g.Spend.Value = new FundsSpent{price = 1, currency = CurrencyType.Gacha, spendType="OpenGacha", spendDetail="CoinGachaBox"}; 
 			g.Player.CoinGachaPrice.Value = g.Player.CoinGachaPrice.Value * g.settings.CoinGachaMultiplier;
 
 			g.UI.BackButton.GetComponent<AndroidBackButton>().enabled = false;

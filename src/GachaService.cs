@@ -150,7 +150,7 @@ public class GachaService
             return;
         }
         player.UnopenedNormalGachaBoxes.Value -= 1;
-        game.Spend.Value = new FundsSpent { price = 1, c = CurrencyType.Gacha, spendType = "OpenGacha", spendDetail = "NormalGachaBox" };
+        game.Spend.Value = new FundsSpent { price = 1, currency = CurrencyType.Gacha, spendType = "OpenGacha", spendDetail = "NormalGachaBox" };
         UnlockedPieces.Value = RandomizePiece();
     }
 
@@ -175,7 +175,7 @@ public class GachaService
         {
             return false;
         }
-        game.Spend.Value = new FundsSpent { price = 1, c = CurrencyType.Gacha, spendType = "OpenGacha", spendDetail = "UniquePiece" };
+        game.Spend.Value = new FundsSpent { price = 1, currency = CurrencyType.Gacha, spendType = "OpenGacha", spendDetail = "UniquePiece" };
         UnlockedPieces.Value = pieceFor(card, true);
         return true;
     }

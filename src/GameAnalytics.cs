@@ -122,12 +122,12 @@ public class GameAnalytics : IInitializable
 			.AddTo(root);
 			                                                               
 		game.Income
-			.Where(fundsGained => fundsGained.c == CurrencyType.Gem)
+			.Where(fundsGained => fundsGained.currency == CurrencyType.Gem)
 			.Subscribe(fundsGained => analytics.trackEvent("Gem_Income", fundsGained.asDictionary(), "",(float) fundsGained.funds.numerator))
 			.AddTo(root);
 
 		game.Spend
-			.Where(fundsSpent => fundsSpent.c == CurrencyType.Gem)
+			.Where(fundsSpent => fundsSpent.currency == CurrencyType.Gem)
 			.Subscribe(fundsSpent => analytics.trackEvent("Gem_Spend",fundsSpent.asDictionary(),"fb_mobile_spent_credits",(float)fundsSpent.price.numerator))
 			.AddTo(root);
 

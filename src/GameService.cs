@@ -775,7 +775,7 @@ public class GameService : IInitializable
             ChangeCurrencyBalance(-price, c);
             Spend.Value = new FundsSpent () {
                 price = price,
-                c = c,
+                currency = c,
                 spendType = spendType,
                 spendDetail = spendDetail
             };
@@ -810,7 +810,7 @@ public class GameService : IInitializable
 
         Income.Value = new FundsGained () {
             funds = funds,
-            c = c,
+            currency = c,
             incomeType = incomeType,
             incomeDetail = incomeDetail
         };

@@ -15,7 +15,7 @@ public class PlayerGoalItemCurrencySpend : PlayerGoalItem
         // Counts the price of every spend in the goal's currency, whatever was bought.
         game.Spend
             .TakeUntil(StopTracking)
-            .Where(spent => spent.c == cg.Currency)
+            .Where(spent => spent.currency == cg.Currency)
             .Select(spent => spent.price)
             .Subscribe(val => ProgressCurrentAmount(val))
             .AddTo(root);

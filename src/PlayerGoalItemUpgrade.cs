@@ -36,7 +36,7 @@ public class PlayerGoalItemUpgrade : PlayerGoalItem
             // Each gem shop reward and each unique piece from a box counts once.
             rewards.RewardGiven
                    .Select(rg => rg.Source == IncomeType.GemShopPurchase)
-                   .Merge(game.Spend.Select(spend => spend.c == CurrencyType.Gacha && spend.spendType == "OpenGacha" && spend.spendDetail == "UniquePiece"))
+                   .Merge(game.Spend.Select(spend => spend.currency == CurrencyType.Gacha && spend.spendType == "OpenGacha" && spend.spendDetail == "UniquePiece"))
                    .TakeUntil(StopTracking)
                    .Where(gemUpg => gemUpg == true)
                    .Subscribe(_ => ProgressCurrentAmount(1))

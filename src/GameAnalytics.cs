@@ -14,7 +14,7 @@ public class GameAnalytics : IInitializable
 	[Inject (Id = "Root")]
 	GameObject root;
 	[Inject] FacebookService FBService;
-	[Inject] GachaService cacaService;
+	[Inject] GachaService gachaService;
 	[Inject] GiftingService giftingService;
 	[Inject] BaseData Data;
 	[Inject] GameService game;
@@ -274,41 +274,41 @@ public class GameAnalytics : IInitializable
 			.Subscribe(newBox => analytics.trackEvent("GachaBoxGained", newBox.asDictionary()))
 			.AddTo(root);
 		
-		cacaService.AddedPieces
+		gachaService.AddedPieces
 			.Subscribe(added => analytics.trackEvent("NewPuzzlePiece", added.asDictionary()))
 			.AddTo(root);
 
-		cacaService.DuplicatePieces
+		gachaService.DuplicatePieces
 			.Subscribe(dup => analytics.trackEvent("DuplicatePieces", dup.asDictionary()))
 			.AddTo(root);
 
 		// Collection_Level is read from the property itself when the event is built, so it agrees
 		// with New_Collection_level.
-		cacaService.CurrentCollectionLevel
+		gachaService.CurrentCollectionLevel
 			.Skip(1)
 			.Subscribe(level => 
 				analytics.trackEvent("NewCollectionLevel", 
 									new Dictionary<string, string>
 									{
 										{"New_Collection_level", level.ToString()},
-										{"Platinum_Level", cacaService.CurrentPlatinumLevel.ToString() },
-										{"Collection_Progress", cacaService.CurrentLevelIngredients.Value.ToString() },
-										{"Collection_Level", cacaService.CurrentCollectionLevel.ToString() }
+										{"Platinum_Level", gachaService.CurrentPlatinumLevel.ToString() },
+										{"Collection_Progress", gachaService.CurrentLevelIngredients.Value.ToString() },
+										{"Collection_Level", gachaService.CurrentCollectionLevel.ToString() }
 									}
 				)
 		)
 		.AddTo(root);
 
-		cacaService.CurrentPlatinumLevel
+		gachaService.CurrentPlatinumLevel
 			.Skip(1)
 			.Subscribe(level => 
 				analytics.trackEvent("NewPlatinumLevel", 
 									new Dictionary<string, string>
 									{
 										{"New_Plat_level", level.ToString()},
-										{"Platinum_Level", cacaService.CurrentPlatinumLevel.ToString() },
-										{"Collection_Progress", cacaService.CurrentLevelIngredients.Value.ToString() },
-										{"Collection_Level", cacaService.CurrentCollectionLevel.ToString() }
+										{"Platinum_Level", gachaService.CurrentPlatinumLevel.ToString() },
+										{"Collection_Progress", gachaService.CurrentLevelIngredients.Value.ToString() },
+										{"Collection_Level", gachaService.CurrentCollectionLevel.ToString() }
 									}
 				)
 		)
@@ -422,9 +422,9 @@ public class GameAnalytics : IInitializable
 										  {"LastSavedBy", game.Player.LastSavedBy },
 										  {"DaysSinceLastSession", ((int) TimeSpan.FromTicks(sessionService.TicksSinceLastSave()).TotalDays).ToString()},
 										  {"HoursSinceLastSession", ((int) TimeSpan.FromTicks(sessionService.TicksSinceLastSave()).TotalHours).ToString()},
-										  {"Platinum_Level", cacaService.CurrentPlatinumLevel.ToString() },
-										  {"Collection_Progress", cacaService.CurrentLevelIngredients.Value.ToString() },
-										  {"Collection_Level", cacaService.CurrentCollectionLevel.ToString() },
+										  {"Platinum_Level", gachaService.CurrentPlatinumLevel.ToString() },
+										  {"Collection_Progress", gachaService.CurrentLevelIngredients.Value.ToString() },
+										  {"Collection_Level", gachaService.CurrentCollectionLevel.ToString() },
 										  {"Session_Taps", player.TapsInSession.ToString() }
 									 }
 				)

@@ -143,7 +143,7 @@ public class AchievementService : IInitializable
             .Where(count => count >= 1)
             .Select(count => game.Player.UnlockedAchievementIDs[count - 1])
             .Do(id => Debuggable.debug(this, "Unlocked achievement: " + id))
-            .Subscribe(id => ReportProgress((String) id))
+            .Subscribe(id => ReportProgress(id))
             .AddTo(root);
     }
     

@@ -65,8 +65,8 @@ public class GameAnalytics : IInitializable
 		// LTEDigits only ever rises here, to the exponent of lifetime earnings. A drop in the
 		// exponent leaves it unchanged, so New_LTE_Digit fires once per new highest exponent.
 		game.Player.LifetimeEarnings
-			.Where(lte => game.Player.LTEDigits.Value < (int) lte.exponent)
-			.Subscribe(lte => game.Player.LTEDigits.Value = (int) lte.exponent)
+			.Where(lte => game.Player.LTEDigits.Value < lte.exponent)
+			.Subscribe(lte => game.Player.LTEDigits.Value = lte.exponent)
 			.AddTo(root);
 
 		// Skip(1) ignores the value the stream holds at subscription, so only invites made after

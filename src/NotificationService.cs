@@ -208,7 +208,7 @@ public class NotificationService : IInitializable {
             if(game.RainEventOn.Value) {
                 // Fires 30 seconds before the rain timer ends; a timer under 30 s gives a negative
                 // delay.
-                var rainDoneMessage = createRainDoneMessage(TimeSpan.FromSeconds((float) game.Player.RainTimer.Value).Subtract( TimeSpan.FromSeconds(30f)));
+                var rainDoneMessage = createRainDoneMessage(TimeSpan.FromSeconds(game.Player.RainTimer.Value).Subtract( TimeSpan.FromSeconds(30f)));
 
                 if(rainDoneMessage != null) {
                     messages.Add(rainDoneMessage);

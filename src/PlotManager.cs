@@ -676,7 +676,7 @@ public class PlotManager : MonoBehaviour
             State.AccumulatedCrop.Value += CalculateProductionRounds(time, timeWithRain);
 
 			//Setting the new farming start considering how many rounds were completed
-			var roundsCompleted = (int) Mathf.FloorToInt(time/IngredientReadyTime.Value);
+			var roundsCompleted = Mathf.FloorToInt(time/IngredientReadyTime.Value);
 			var leftOverTime = time - roundsCompleted * IngredientReadyTime.Value;
 			State.FarmingStarted.Value = timeService.NowUTC().AddSeconds(-leftOverTime);
 		}
@@ -700,8 +700,8 @@ public class PlotManager : MonoBehaviour
     {
         if(State.Farmer.Value)
         {
-            var roundsCompletedWithoutTripleRain = (int) Mathf.FloorToInt(time/IngredientReadyTime.Value);
-            var roundsCompletedWithTripleRain = (int) Mathf.FloorToInt(timeWithRain/IngredientReadyTime.Value);
+            var roundsCompletedWithoutTripleRain = Mathf.FloorToInt(time/IngredientReadyTime.Value);
+            var roundsCompletedWithTripleRain = Mathf.FloorToInt(timeWithRain/IngredientReadyTime.Value);
             var productionWithoutRain = roundsCompletedWithoutTripleRain * State.ProductionAmount.Value;
             // Rain rounds pay the bonus factor minus one on top of the normal rounds already
             // counted from time, never less than 1x extra. Example: RainBonusX 3 and cloud

@@ -55,8 +55,6 @@ public class CashUpgrades
         // The first two rows of the sheet are headers; columns are id, price and booster.
         var upgradeLines = TSVParser.parser.parseResource("cash_upgrades").Skip(2);
         // The "player__" prefix keeps global ids apart from plot upgrade ids.
-        var levels = upgradeLines.Select(line => new UpgradeItem("player__" + line[0], BigDouble.Parse(line[1]), Booster.parseBooster(line[2], global::BoosterCurrency.currencyCash))).ToList();
-
-        return levels;
+        return upgradeLines.Select(line => new UpgradeItem("player__" + line[0], BigDouble.Parse(line[1]), Booster.parseBooster(line[2], global::BoosterCurrency.currencyCash))).ToList();
     }
 }

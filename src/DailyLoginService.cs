@@ -78,8 +78,7 @@ public class DailyLoginService : IInitializable
 
         for(int i = 0; i < data.Count; i++)
         {
-            var reward = data[i];
-            items.Add(i + 1, reward);
+            items.Add(i + 1, data[i]);
         }
 
         return items;

@@ -148,8 +148,7 @@ public class DebugMenuManager : MonoBehaviour
   public void LanguageDropDownChanged ()
   {
     // The "Default" entry maps to null, which clears the chosen language.
-    var text = LanguageDropdown.captionText.text != "Default" ? LanguageDropdown.captionText.text : null;
-    ChangeLanguage(text);
+    ChangeLanguage(LanguageDropdown.captionText.text != "Default" ? LanguageDropdown.captionText.text : null);
   }
 
   public void debugAddMoney ()

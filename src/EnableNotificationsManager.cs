@@ -97,9 +97,7 @@ public class EnableNotificationsManager : MonoBehaviour
   {
     // True on harvests 2, 7, 12 and so on. In C# the remainder can be negative, so counts below 2
     // never match.
-    bool numberGood = 0 == (game.Player.HarvestsDone.Value - 2)%(5);
-
-    return numberGood;
+    return 0 == (game.Player.HarvestsDone.Value - 2)%(5);
   }
 
   public void ShowEnableNotificationsPopUp()

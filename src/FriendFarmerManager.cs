@@ -197,8 +197,7 @@ public class FriendFarmerManager : MonoBehaviour {
 			}
 			// Only a 120 by 120 picture gets a sprite; otherwise the character shows no sprite.
 			if(f.ProfilePicture != null && f.ProfilePicture.height == 120 && f.ProfilePicture.width == 120){
-				Texture2D t = f.ProfilePicture;
-				s = Sprite.Create(t, new Rect(0.0f,0.0f,120,120), new Vector2(0.5f,0.5f));
+				s = Sprite.Create(f.ProfilePicture, new Rect(0.0f,0.0f,120,120), new Vector2(0.5f,0.5f));
 			}
 			var ffc = this.CharacterAnimator.gameObject.GetComponent<FriendFarmerCharacter>();
 			ffc.SetupCharacter(pm, s);

@@ -390,8 +390,7 @@ public class GachaBoxManager : MonoBehaviour
 				float _x = x + j % gridSize * -scale;
 				float _y = y + i % gridSize * scale;
 				count++;
-				Vector3 p2 = new Vector3 (_x, _y, 0f);
-				pos.Add (p2);
+				pos.Add (new Vector3 (_x, _y, 0f));
 			}
 		}
 		// Position indexes the cells row by row, so it must be below gridSize * gridSize.

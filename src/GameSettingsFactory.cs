@@ -28,9 +28,7 @@ public class GameSettingsFactory : IFactory<GameSettings>
         {
 		    string settingsText = c.Get("Settings");
             JSONObject obj = JSONObject.Create(settingsText, -2, false, false);
-            GameSettings gameSettings = GameSettings.JSONToSettings(obj, defaultSettings);
-
-            return gameSettings;
+            return GameSettings.JSONToSettings(obj, defaultSettings);
         }
         catch (Exception)
         {

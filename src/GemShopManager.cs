@@ -39,8 +39,7 @@ public class GemShopManager : IInitializable {
                                                 (GemRewardType)Enum.Parse(typeof(GemRewardType), line[5]), 
                                                 (ObType)Enum.Parse(typeof(ObType), line[6]),
                                                 line[7])).ToList();
-        var itemsDict = items.ToDictionary(t => t.ProductID, t => t);
-        return itemsDict;
+        return items.ToDictionary(t => t.ProductID, t => t);
     }
 
     [Inject]

@@ -54,11 +54,10 @@ public class GiftingService : IInitializable
 	{
 		// The first row of the "gifts" resource is a header; column 0 is the reward and column 1
 		// its integer weight, and a non-numeric weight throws here.
-		var res = TSVParser.parser.parseResource("gifts")
+		return TSVParser.parser.parseResource("gifts")
 			.Skip(1)
 			.Select(line => new GiftData(Reward.parseReward(line[0]), int.Parse(line[1])))
 			.ToList();
-		return res;
 	}
 
 	[Inject]

@@ -46,9 +46,8 @@ public class GlobalAnalyticsParameters : GameAnalyticsParameters
         p.Add("fb_level", player.HarvestsDone.Value.ToString());
     }
     private string bigDoubleToLongString(Big.BigDouble input) {
-        var numerator = input.numerator;
         // Zero and negative amounts are reported as "0".
-        if (numerator <= 0) return "0";
+        if (input.numerator <= 0) return "0";
         return input.ToLong().ToString();
     }
 }

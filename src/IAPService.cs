@@ -53,8 +53,7 @@ public class IAPService
         ).ToList();
 
         // ToDictionary throws if two rows share a product ID.
-        Dictionary<String, IAPItem> dict = items.ToDictionary(t => t.ProductID, t => t);
-        return dict;
+        return items.ToDictionary(t => t.ProductID, t => t);
     }
 
     [Inject]

@@ -54,8 +54,7 @@ public class Milestones
     }
 
     public float NextMilestone(float productionAmount) {
-        MilestoneLevel nextMilestone = NextMilestoneLevel(productionAmount);
-        return nextMilestone.Level;
+        return NextMilestoneLevel(productionAmount).Level;
     }
 
     /// <summary>

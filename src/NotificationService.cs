@@ -60,8 +60,7 @@ public class NotificationService : IInitializable {
     static List<LocalNotificationItem> parseLocalNotifications() 
     {
         IEnumerable<string[]> lines = TSVParser.parser.parseResource("localnotifications").Skip(1);
-        List<LocalNotificationItem> localItems = lines.Select(line => new LocalNotificationItem((MessageType) System.Enum.Parse(typeof(MessageType), line[0]), line[1])).ToList();
-        return localItems;
+        return lines.Select(line => new LocalNotificationItem((MessageType) System.Enum.Parse(typeof(MessageType), line[0]), line[1])).ToList();
     }
 
     /// <summary>
@@ -166,8 +165,7 @@ public class NotificationService : IInitializable {
                 // second NowUTC read makes it slightly smaller.
                 targetNotificationTime = timeNowUTC.AddHours(hours).Ticks;
                 
-                var t = timeService.NowUTC();
-                TimeSpan thereAndBack = TimeSpan.FromTicks(targetNotificationTime - t.Ticks);
+                TimeSpan thereAndBack = TimeSpan.FromTicks(targetNotificationTime - timeService.NowUTC().Ticks);
                 float thereAndBackSeconds = (float) thereAndBack.TotalSeconds;
                 // Projected gold is the current balance plus what would be earned while away for
                 // that delay.

@@ -36,8 +36,7 @@ public class OfferManager : IInitializable{
     static Dictionary<string, OfferData> parseOfferData() {
         var data = TSVParser.parser.parseResource("offers").Skip(1);
         var list = data.Select(line => new OfferData(line[0], float.Parse(line[1]), line[2], line[3], line[4])).ToList();
-        var dict = list.ToDictionary(t => t.ProductID, t => t);
-        return dict;
+        return list.ToDictionary(t => t.ProductID, t => t);
     }
 
     public void Initialize() {

@@ -300,7 +300,6 @@ public class PlayerData : BaseData
     public static int GetXpLevel( PlayerData player, List<PlayerXpLevel> xpLevels )
     {
         float xp = player.Experience.Value;
-        int level = xpLevels.TakeWhile( xpl => xpl.level <= xp ).ToArray().Length;
-        return level;
+        return xpLevels.TakeWhile( xpl => xpl.level <= xp ).ToArray().Length;
     }
 }

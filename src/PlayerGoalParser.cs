@@ -34,9 +34,7 @@ public static class PlayerGoalParser
             ImagePrefabName = TSVExtracting.asString(line, 4, TSVExtracting.toError<string>(line)),
         });
 
-        var playerGoalDictionary = goalList.ToDictionary(t => t.id, t => t);
-
-        return playerGoalDictionary;
+        return goalList.ToDictionary(t => t.id, t => t);
     }
 
     /// <summary>

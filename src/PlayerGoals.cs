@@ -55,7 +55,7 @@ public class PlayerGoals : IInitializable {
 		long createdTimeStamp = goal.asLong("CreatedTimeStamp", () => 0L);
 		string cropName = goal.asString("CropName", () => string.Empty);
 
-		var playerGoal = new PlayerGoalState(
+		return new PlayerGoalState(
 			id,
 			currentAmount,
 			targetAmount,
@@ -65,7 +65,6 @@ public class PlayerGoals : IInitializable {
 			createdTimeStamp,
 			cropName
 		);
-		return playerGoal;
 	}
 
 	[Inject]

@@ -52,8 +52,7 @@ public class PlotData
         ));
 
         // Duplicate crop names make ToDictionary throw.
-        var ingredientsDictionary = ingredientsList.ToDictionary(t=>t.Name, t=>t);
-        return ingredientsDictionary;
+        return ingredientsList.ToDictionary(t=>t.Name, t=>t);
     }
 
     private static PlotRarity parsePlotRarity(string r)

@@ -70,8 +70,7 @@ public class PlotEconomyData
         // KeyNotFoundException.
         var milestones = global::Milestones.parse();
 
-        var range = crops.Select(ingredient => toPlotData(ingredient, milestones) );
-        return range.ToList();
+        return crops.Select(ingredient => toPlotData(ingredient, milestones) ).ToList();
     }
 
     static  PlotEconomyData toPlotData(string[] ingredient, Dictionary<string, Milestones> milestones)

@@ -109,16 +109,14 @@ public class AutoSaver : IInitializable
 	{
 		// Only plots and cards present when Initialize subscribes are watched. Entries added later
 		// trigger no save.
-		var plotChanges = Observable.Merge(
+		return Observable.Merge(
 			player.FarmState.Values.Select(fs => fs.ProductionAmount.Skip(1))
 		).Select(_ => "plot_stack");
-
-		return plotChanges;
 	}
 
 	IObservable<string> gachaChanges()
 	{
-		var gachaChanges = Observable.Merge(
+		return Observable.Merge(
 			player.CardDatas.Select(cd =>
 				Observable.Merge(
 					cd.CardLevels.Skip(1).Select(_ => "gacha_level"),
@@ -127,8 +125,6 @@ public class AutoSaver : IInitializable
 				)
 			)
 		);
-
-		return gachaChanges;
 	}
 }
 

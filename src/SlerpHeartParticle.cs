@@ -28,9 +28,8 @@ public class SlerpHeartParticle : MonoBehaviour {
 	private MoveType moveType;
 
 	static T GetRandomEnum<T>(){
-		System.Array A = System.Enum.GetValues(typeof(T));
-		T V = (T)A.GetValue(UnityEngine.Random.Range(0, A.Length));
-		return V;
+		System.Array values = System.Enum.GetValues(typeof(T));
+		return (T)values.GetValue(UnityEngine.Random.Range(0, values.Length));
 	}
 
 	void Update () {

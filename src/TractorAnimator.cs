@@ -69,8 +69,7 @@ public class TractorAnimator : MonoBehaviour
 
             EventAudio.source.pitch = Mathf.Min(EventAudio.source.pitch + m_pitchIncrement, m_pitchIncrement * m_maxPitchIncrements);
             EventAudio.Play();
-            float t = Random.Range(0.01f, 0.1f);
-            yield return new WaitForSeconds(t);
+            yield return new WaitForSeconds(Random.Range(0.01f, 0.1f));
         }
         m_tractorAnimator.SetTrigger("TractorSeedIdle");
         RollingProfitText.gameObject.SetActive(false);

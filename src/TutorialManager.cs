@@ -127,8 +127,7 @@ public class TutorialManager : MonoBehaviour
 
     bool CheckTutorialDone()
     {
-        var step = game.Player.PlayerGoalStep.Value;
-        return step >= TutorialSteps;
+        return game.Player.PlayerGoalStep.Value >= TutorialSteps;
     }
 
     void BindSubs()

@@ -143,18 +143,16 @@ class UpgradeDelegate : IInitializable
 		// This takes UpgradesShown plus the owned count from the front, then drops the owned ones.
 		// For example, with 3 shown and 2 owned among the first 5, it yields 3. Owned items beyond
 		// that prefix make the window shorter.
-		var nextLevels = AllUpgrades
+		return AllUpgrades
 			.Take (UpgradesShown + ownedIds.Count)
 			.Where (l => !ownedIds.ContainsKey (l.id))
 			.Take (UpgradesShown);
-		return nextLevels;
 	}
 
 
 	private Dictionary<string, UpgradeItem> nextNotOwnedUpgrades() {
-		var nextLevels = nextNotOwnedUpgradesList ()
+		return nextNotOwnedUpgradesList ()
 			.ToDictionary (i => i.id, i => i);
-		return nextLevels;
 	}
 
 	/*

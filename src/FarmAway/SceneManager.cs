@@ -39,11 +39,9 @@ namespace FarmAway
       try
       {
         // A cast that fails, or null arguments, both give the defaults instead of throwing.
-        T castedArguments = arguments != null
+        return arguments != null
           ? (T)arguments
           : defaultArguments();
-
-        return castedArguments;
       }
       catch (Exception)
       {

@@ -89,7 +89,7 @@ public class DailyLoginBonusItem : MonoBehaviour
 		// Selects the next tile to claim each time the popup is enabled. Day 24 is the last tile
 		// and stays selected once it has been reached.
 		Observable.CombineLatest(this.OnEnableAsObservable(), player.DailyLoginStep, (_, step) => step)
-		          .Where(step => (step + 1) == Day || (Day == 24 && step == Day))
+		          .Where(step => (step + 1) == Day || (Day == DailyLoginService.MAX_STEPS && step == Day))
 		          .Subscribe(_ => daily.CurrentSelected.SetValueAndForceNotify(this))
 		          .AddTo(this);
 
@@ -137,7 +137,7 @@ public class DailyLoginBonusItem : MonoBehaviour
             }).AddTo(this);
 
         // The last day plays its own animation on every enable instead of the selection bounce.
-        if (Day == 24) {
+        if (Day == DailyLoginService.MAX_STEPS) {
             
             // Update animator to reflect state immediatly when day 24 UI pop ups
             AnimatorReady.Where(ready => ready).SelectMany(_ => this.OnEnableAsObservable())
@@ -210,7 +210,7 @@ public class DailyLoginBonusItem : MonoBehaviour
     }
 
     void SetFrameVisibility() {
-        if (Day == 24) {
+        if (Day == DailyLoginService.MAX_STEPS) {
             this.LastDayFrame.SetActive(true);
         } else if (m_isCoolDailyReward) {
 			this.CoolFrame.SetActive(true);

@@ -188,7 +188,7 @@ public class DailyLoginUIManager : MonoBehaviour {
 
 	void InstantiateItems() {
 		// Days run 1 to 24, so daily.Items must hold keys 1 through 24.
-		for (int i = 1; i <= 24; i++) {
+		for (int i = 1; i <= DailyLoginService.MAX_STEPS; i++) {
 			GameObject newItem = instantiator.Instantiate(DailyMenuItemPrefab);
 			newItem.transform.SetParent(DailyMenuContentNode, false);
 			newItem.GetComponent<DailyLoginBonusItem>().Init(daily.Items[i],i);

@@ -244,7 +244,7 @@ public class DebugMenuManager : MonoBehaviour
 
       // Only cards still at level 0 receive the 4 unique pieces. Cards that are already unlocked
       // are skipped.
-      if (cardData.CardLevels.Value == 0)
+      if (cardData.CardLevels.Value == CardLevel.Locked)
       {
         Reward reward = new Reward
         {

@@ -60,7 +60,7 @@ public class GoalUIManager : MonoBehaviour
         GoalNodes[3] = GoalNode3;
 
         //spawn mega reward step completes
-        for (int i = 1; i <= 9; i++) {
+        for (int i = 1; i <= PlayerGoals.megagoalStepsForReward; i++) {
             var prefab = instantiator.Instantiate(MegaRewardStepCompletePrefab);
             prefab.transform.SetParent(MegaRewardStepsContentNode, false);
             var prefabManager = prefab.GetComponent<MegaRewardStepManager>();

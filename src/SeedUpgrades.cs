@@ -75,7 +75,7 @@ public class SeedUpgrades
 		IEnumerable<string[]> contents = TSVParser.parser.parseResource("seedUpgrades2");
 		// Global upgrades take the "player_" prefix, which is the same as GLOBAL_PREFIX.
 		List<UpgradeItem> list = contents.Skip(2).Select(
-			line => new UpgradeItem("player_" + line[0], BigDouble.Parse(line[1]), Booster.parseBooster(line[2], BoosterCurrency.currencySeeds))
+			line => new UpgradeItem(UpgradeItem.GLOBAL_PREFIX + line[0], BigDouble.Parse(line[1]), Booster.parseBooster(line[2], BoosterCurrency.currencySeeds))
 		).ToList();
 		return list;
 	}

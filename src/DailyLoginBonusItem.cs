@@ -40,8 +40,8 @@ public class DailyLoginBonusItem : MonoBehaviour
         Day = d;
         m_isCoolDailyReward = daily.IsCoolDailyReward(Item.Reward.Type);
         // Holds the number of days in the current month, not a day count so far.
-        var daysIntoTheMonth = DateTime.DaysInMonth(daily.CurrentDateTime.Value.Year, daily.CurrentDateTime.Value.Month);
-        var daysLeft = daysIntoTheMonth - daily.CurrentDateTime.Value.Day;
+        var daysInMonth = DateTime.DaysInMonth(daily.CurrentDateTime.Value.Year, daily.CurrentDateTime.Value.Month);
+        var daysLeft = daysInMonth - daily.CurrentDateTime.Value.Day;
         // 0 when today's reward has already been claimed, otherwise 1, so today's unclaimed step
         // counts as one of the days still ahead.
         var nextDay = player.DailyClaimedTimeStamp.Value != 0 && daily.ClaimedDateTime.Value.Day == daily.CurrentDateTime.Value.Day ? 0 : 1;

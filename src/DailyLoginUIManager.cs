@@ -87,11 +87,11 @@ public class DailyLoginUIManager : MonoBehaviour {
 		MonthText.gameObject.SetActive (false);
 		// Each sync state drives its own panel, so loading and failure views are shown only while
 		// the status matches.
-		daily.TimeSyncStatus.Select (synced => synced == DailyLoginService.SyncStatus.Syncing).SubscribeToActive (LoadingTimeFromServer).AddTo (this);
-		daily.TimeSyncStatus.Select (synced => synced == DailyLoginService.SyncStatus.Fail).SubscribeToActive(FailedToLoadTimeFromServer).AddTo (this);
+		daily.TimeSyncStatus.Select (status => status == DailyLoginService.SyncStatus.Syncing).SubscribeToActive (LoadingTimeFromServer).AddTo (this);
+		daily.TimeSyncStatus.Select (status => status == DailyLoginService.SyncStatus.Fail).SubscribeToActive(FailedToLoadTimeFromServer).AddTo (this);
 		// Items are rebuilt one frame after a successful sync, after the Syncing handler below has
 		// cleared the old ones.
-		daily.TimeSyncStatus.Where (synced => synced == DailyLoginService.SyncStatus.Success).DelayFrame (1).Subscribe (_ => SetupItems()).AddTo (this);
+		daily.TimeSyncStatus.Where (status => status == DailyLoginService.SyncStatus.Success).DelayFrame (1).Subscribe (_ => SetupItems()).AddTo (this);
 		daily.CurrentDateTime.Select (current => current.ToString("MMMM", CultureInfo.InvariantCulture)).Subscribe (month => SetMonthText(month)).AddTo (this);
 		daily.DailyClaimed.Subscribe (itm => VisualizeReward(itm)).AddTo (this);
 		// The button is interactable only when a claim is open and the selected day is exactly the

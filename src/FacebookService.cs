@@ -481,8 +481,8 @@ public class FacebookService : IInitializable
 					// friends already added. pm is read here without a null check.
 					if (friendCount > 0)
 					{
-						string plotName = localization.Text("Main.notification.friendFarmerAdded.Text", friendCount, localization.Text(pm.Data.NameKey()));
-						game.UI.MakeNotificationBannerObject(plotName);
+						string message = localization.Text("Main.notification.friendFarmerAdded.Text", friendCount, localization.Text(pm.Data.NameKey()));
+						game.UI.MakeNotificationBannerObject(message);
 					}
 					
 				}

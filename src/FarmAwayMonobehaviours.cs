@@ -8,8 +8,8 @@ public class Coroutiner
 		// Each call makes its own object, which survives scene loads and destroys itself when the
 		// routine ends.
 		var go = new GameObject ("Coroutiner");
-		var tService = go.AddComponent (typeof(CoroutinerInstance)) as CoroutinerInstance;
-		return tService.ProcessWork(iterationResult);          
+		var instance = go.AddComponent (typeof(CoroutinerInstance)) as CoroutinerInstance;
+		return instance.ProcessWork(iterationResult);          
 	}
 }
 

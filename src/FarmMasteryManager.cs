@@ -130,10 +130,10 @@ public class FarmMasteryManager : MonoBehaviour {
 			Image cropImage = m_CardGameObjects [plot].GetComponent<Image>();
 			// A copy of the material is made and the old one destroyed, so the new texture does
 			// not show up on other images sharing that material.
-			var original = new Material(cropImage.material);
+			var materialCopy = new Material(cropImage.material);
 			DestroyImmediate(cropImage.material);
-			original.SetTexture("_MainTex", newTexture);
-			cropImage.material = original;
+			materialCopy.SetTexture("_MainTex", newTexture);
+			cropImage.material = materialCopy;
             }
         }
 

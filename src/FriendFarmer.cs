@@ -44,14 +44,14 @@ public class FriendFarmer {
 
 	private static FriendFarmer JSONToFriendFarmer(JSONObject friend){
 		// Starts from empty defaults so any missing JSON field falls back to "", false or 0.
-		var field = new FriendFarmer(string.Empty, string.Empty, false); 
+		var farmer = new FriendFarmer(string.Empty, string.Empty, false); 
 
-		field.Id = JSONExtracting.asString(friend, "Id", () => string.Empty);
-		field.Name = JSONExtracting.asString(friend, "Name", () => string.Empty);
-		field.Playing = JSONExtracting.asBool(friend, "Playing", () => false);
-		field.GiftTimeStamp = JSONExtracting.asLong(friend, "GiftTimeStamp", () => 0);
+		farmer.Id = JSONExtracting.asString(friend, "Id", () => string.Empty);
+		farmer.Name = JSONExtracting.asString(friend, "Name", () => string.Empty);
+		farmer.Playing = JSONExtracting.asBool(friend, "Playing", () => false);
+		farmer.GiftTimeStamp = JSONExtracting.asLong(friend, "GiftTimeStamp", () => 0);
 
-		return field;
+		return farmer;
 	}
 
 }

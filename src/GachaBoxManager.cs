@@ -381,14 +381,14 @@ public class GachaBoxManager : MonoBehaviour
 		float width = m_currentPieceFrame.GetComponent<RectTransform>().rect.width * (gridSize - 1);
 		float x = width / 2f;
 		float y = -width / 2f;
-		float scale = m_currentPieceFrame.GetComponent<RectTransform> ().rect.width;
+		float cellWidth = m_currentPieceFrame.GetComponent<RectTransform> ().rect.width;
 		List<Vector3> pos = new List<Vector3> ();
 
 		int count = 0;
 		for (int i = 0; i < gridSize; ++i) {
 			for (int j = 0; j < gridSize; ++j) {
-				float _x = x + j % gridSize * -scale;
-				float _y = y + i % gridSize * scale;
+				float _x = x + j % gridSize * -cellWidth;
+				float _y = y + i % gridSize * cellWidth;
 				count++;
 				pos.Add (new Vector3 (_x, _y, 0f));
 			}

@@ -91,8 +91,8 @@ public class GemMenuItem : MonoBehaviour {
         // The image prefab is loaded by product ID, so every row in the table needs a matching
         // prefab under GemItems.
         string path = "GemItems/" + m_item.ProductID;
-		var listPanel = instantiator.Instantiate(path);
-		listPanel.transform.SetParent(ImageParent.transform, false);
+		var itemImage = instantiator.Instantiate(path);
+		itemImage.transform.SetParent(ImageParent.transform, false);
 
 		// Only items tied to a world object get a badge image; its prefab name is "bonusImg" plus
 		// the enum name, for example bonusImgTractor.

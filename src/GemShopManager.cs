@@ -240,11 +240,11 @@ public class GemShopManager : IInitializable {
         // looped over is never changed.
         foreach (string id in offers) {
             //Check if this is an unique item
-            string item = Items[id].worldObject.ToString();
+            string worldObjectName = Items[id].worldObject.ToString();
             
-            if (!game.Player.UnlockedGoldenItemIDs.Contains(item)) {
+            if (!game.Player.UnlockedGoldenItemIDs.Contains(worldObjectName)) {
                 //Keep unique items the player doesn't have yet
-                if (item.CompareTo(ObType.None.ToString()) != 0) {
+                if (worldObjectName.CompareTo(ObType.None.ToString()) != 0) {
                     continue;
                 }
             }

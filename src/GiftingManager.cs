@@ -320,12 +320,12 @@ public class GiftingManager : MonoBehaviour {
 				string fromID = string.Empty;
 				string fromName = string.Empty;
 				string giftID = string.Empty;
-				object userId;
-				if (item.TryGetValue("from", out userId)) {
+				object sender;
+				if (item.TryGetValue("from", out sender)) {
 					// A gift without a "from" entry still gets a row, keyed by an empty sender id
 					// and name.
-					fromName = (string)((Dictionary<string, object>)userId) ["name"];
-					fromID = (string)((Dictionary<string, object>)userId) ["id"];
+					fromName = (string)((Dictionary<string, object>)sender) ["name"];
+					fromID = (string)((Dictionary<string, object>)sender) ["id"];
 				}
 				// A gift entry without an "id" key throws here and stops the rest of the list from
 				// being built.
@@ -480,18 +480,18 @@ public class GiftingManager : MonoBehaviour {
 	/// The parameter is applied directly as interactable, so true enables the buttons; callers pass
 	/// the inverse of the blocking flag.
 	/// </summary>
-	private void ToggleBlockingState(bool blocking) {
+	private void ToggleBlockingState(bool interactable) {
 		foreach (GiftMenuItem item in gifting.ReceiveItems) {
-			item.gameObject.GetComponent<Button>().interactable = blocking;
+			item.gameObject.GetComponent<Button>().interactable = interactable;
 		}
 
 		foreach (SendGiftMenuItem item in gifting.SendItems) {
-			item.gameObject.GetComponent<Button>().interactable = blocking;
+			item.gameObject.GetComponent<Button>().interactable = interactable;
 		}
 
-		InboxToggle.interactable = blocking;
-		SendboxToggle.interactable = blocking;
-		BackButtonSpecial.interactable = blocking;
+		InboxToggle.interactable = interactable;
+		SendboxToggle.interactable = interactable;
+		BackButtonSpecial.interactable = interactable;
 	}
 
 	private void ShowDailySendTab()

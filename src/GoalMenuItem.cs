@@ -115,8 +115,8 @@ public class GoalMenuItem : MonoBehaviour
                 // Rounding lets a value just short of the target, such as 199.9 of 200, show as
                 // full.
                 return BigDouble.Min(current, itm.State.TargetAmount).RoundSmall(200); //this is so that the users see the bar maxed on time
-            }).Select(currentText => { 
-                return BigString.ToString(currentText, 2) + " / " + BigString.ToString(itm.State.TargetAmount, 2);
+            }).Select(current => { 
+                return BigString.ToString(current, 2) + " / " + BigString.ToString(itm.State.TargetAmount, 2);
             }).SubscribeToText(ProgressText)
             .AddTo(this);
 

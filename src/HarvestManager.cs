@@ -77,7 +77,7 @@ public class HarvestManager : MonoBehaviour {
 
 			// ObserveCountChanged(true) emits the current count right away, so a save that already
 			// has six or more plots still yields a value for CombineLatest.
-			var harvestReady = game.UnlockedPlots.ObserveCountChanged(true).Select(count => count >= 6).CombineLatest(game.UI.ShowHarvestButton, (count, show) => count && show);
+			var harvestReady = game.UnlockedPlots.ObserveCountChanged(true).Select(count => count >= 6).CombineLatest(game.UI.ShowHarvestButton, (enoughPlots, show) => enoughPlots && show);
 			// Take(1) brings the tractor in only on the first ready signal; the animator trigger
 			// is not fired again when readiness toggles.
 			harvestReady.Where(h => h).Take(1).Subscribe(_=>BringTractor()).AddTo(this);

@@ -75,10 +75,10 @@ public class Milestones
     /// ascending order, because TakeWhile stops at the first level above the amount.
     /// </summary>
     public float PreviousMilestone(float productionAmount) {
-        int nextMilestone = Levels.TakeWhile(milestone => milestone.Level <= productionAmount)
+        int previousMilestone = Levels.TakeWhile(milestone => milestone.Level <= productionAmount)
                                                 .Select(milestone => milestone.Level)
                                                 .LastOrDefault();
-        return nextMilestone;                                        
+        return previousMilestone;                                        
     }
 
     /// <summary>

@@ -175,9 +175,9 @@ public class NotificationService : IInitializable {
                 totalLifetimeEarnings = totalLifetimeEarnings + sumOfIncrementalProductions;
 
                 //// retaining locked plots
-                var lockedNotLockable = game.Plots.Where(l => l.Value.GetComponent<PlotManager>().State.Locked.Value && 
+                var affordableLockedPlots = game.Plots.Where(l => l.Value.GetComponent<PlotManager>().State.Locked.Value && 
                                                               l.Value.GetComponent<PlotManager>().StackPrice.Value < goldAvailable );
-                numberOfPlotsCanUnlock = lockedNotLockable.Count();
+                numberOfPlotsCanUnlock = affordableLockedPlots.Count();
 
                 //// retain possible ugrades
                 IEnumerable<UpgradeItem> unowned = game.CashUpgrades.levels.Where(l => !ownedIds.ContainsKey(l.id) && l.price <= goldAvailable);

@@ -249,12 +249,12 @@ public class OfferUIManager : MonoBehaviour
 	public void SetupIAPFromAppStore() {
 		IAPItem item;
 		if (IAPService.Items.TryGetValue(game.Player.CurrentOfferBundleID.Value, out item)) {
-			var android = item.asDictionary();
-			if (android.ContainsKey("Title")) {
-				OfferTitleText.text = android["Title"];
+			var store = item.asDictionary();
+			if (store.ContainsKey("Title")) {
+				OfferTitleText.text = store["Title"];
 			}
-			if (android.ContainsKey("Price")) {
-				OfferPriceText.text = android["Price"];
+			if (store.ContainsKey("Price")) {
+				OfferPriceText.text = store["Price"];
 			}
 		}
 	}

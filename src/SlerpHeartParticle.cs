@@ -36,9 +36,9 @@ public class SlerpHeartParticle : MonoBehaviour {
 
 		// Progress in 0..1 over journeyTime; it passes 1 on the final frame, which triggers the
 		// arrival check below.
-		float range = (Time.time - startTime) / journeyTime;
+		float progress = (Time.time - startTime) / journeyTime;
 		// Do the slerp
-		float trajectory = game.UI.particleToHUDCurve.Evaluate(range); //give us a coeficient which you can use for lerp/slerp
+		float trajectory = game.UI.particleToHUDCurve.Evaluate(progress); //give us a coeficient which you can use for lerp/slerp
 		switch (moveType) {
 		case MoveType.lerp:
 			transform.position = Vector3.Lerp (movefrom, moveto, trajectory); // Linear
@@ -52,7 +52,7 @@ public class SlerpHeartParticle : MonoBehaviour {
 		}
  
 		// Check to see whether we have reached the destination (within a small increment)
-		if ( range >= 1.0f ) {
+		if ( progress >= 1.0f ) {
 			m_ffm.SpawnHeartParticles (m_plotName);
 			Destroy (gameObject);
 		}

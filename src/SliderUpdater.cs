@@ -53,8 +53,8 @@ public class SliderUpdater : MonoBehaviour
         // Progress stops once fast mode begins and the slider is then pinned full at 1.
         manager.PlotProgress.TakeUntil(fast)
             .Concat(Observable.Return(1f))
-            .Subscribe(timeLeft => {
-                m_slider.value = timeLeft;
+            .Subscribe(progress => {
+                m_slider.value = progress;
             })
             .AddTo(this);
     }

@@ -547,17 +547,17 @@ public class TutorialManager : MonoBehaviour
             .SelectMany(_ => game.UI.FarmImprovementOfficeOpen.TakeUntil(playerGoalNot5));
         // Counts as open when either the improvement office or any menu is open; the farm
         // improvement finger waits until both are closed.
-        var officeClosed = officeOpen.CombineLatest(game.UI.MenuOpen, (office, menu) =>
+        var officeOrMenuOpen = officeOpen.CombineLatest(game.UI.MenuOpen, (office, menu) =>
         {
             return office ? true : menu;
         }).TakeUntil(playerGoalNot5);
         // Starts true so the plant button finger logic runs before ToggleMenuOn sends any value.
-        var menuClosed = Observable.Return(true).Concat(game.Player.PlayerGoalStep
+        var toggleMenuOn = Observable.Return(true).Concat(game.Player.PlayerGoalStep
             .Where(step => step == 5)
             .SelectMany(_ => game.UI.ToggleMenuOn.TakeUntil(playerGoalNot5)));
-        var showFingerPlant = menuClosed.Select(toggle => Observable.Return(toggle).Delay(TimeSpan.FromSeconds(toggle ? 1.0f : 0f))).Switch();
+        var showFingerPlant = toggleMenuOn.Select(toggle => Observable.Return(toggle).Delay(TimeSpan.FromSeconds(toggle ? 1.0f : 0f))).Switch();
 
-        menuClosed.Where(toggle => toggle == false).Select(_ => false).Merge(showFingerPlant).DistinctUntilChanged().Subscribe(show =>
+        toggleMenuOn.Where(toggle => toggle == false).Select(_ => false).Merge(showFingerPlant).DistinctUntilChanged().Subscribe(show =>
         {
             if (show)
             {
@@ -574,11 +574,11 @@ public class TutorialManager : MonoBehaviour
         }).AddTo(this);
 
         var showFingerFarmImprovements = 
-            officeClosed.CombineLatest(menuClosed, (open,toggled) => !open && !toggled)
+            officeOrMenuOpen.CombineLatest(toggleMenuOn, (open,toggled) => !open && !toggled)
             .Select(shouldshow => Observable.Return(shouldshow).Delay(TimeSpan.FromSeconds(!shouldshow ? 0.0f : 1.0f)))
             .Switch();
 
-        officeClosed.Where(toggle => toggle == true).Select(_=> false).Merge(showFingerFarmImprovements).DistinctUntilChanged().Subscribe(show =>
+        officeOrMenuOpen.Where(toggle => toggle == true).Select(_=> false).Merge(showFingerFarmImprovements).DistinctUntilChanged().Subscribe(show =>
         {
             if (show)
             {

@@ -300,11 +300,11 @@ public class UIManager : MonoBehaviour
 
         // The sun entry needs a ready ad that frequency capping allows. Before the tutorial is
         // done, the condition is true regardless of ads.
-        var rain = Ads.AdReady
+        var sunChance = Ads.AdReady
             .CombineLatest(AdCaps.placementEnabledByCapping(AdPlacement.sun), (r,cp) => r && cp)
             .CombineLatest(TutorialDone, (r, tut) => r || ! tut);
         // Also hidden while a toggle menu is open or the UI is toggled off.
-        var sunEntry = butHideWhenUiToggled(rain);
+        var sunEntry = butHideWhenUiToggled(sunChance);
 
         var cloudChance = Ads.AdReady
             .CombineLatest(AdCaps.placementEnabledByCapping(AdPlacement.cloud), (r,cp) => r && cp)
@@ -1090,7 +1090,7 @@ public class UIManager : MonoBehaviour
         // smallest pack that still covers the shortfall. With packs 100, 500 and 1200 and a
         // shortfall of 300, the result is 500. If no pack covers the shortfall, the largest is
         // offered.
-        BigDouble GemAmount = new BigDouble((double)price) - game.Player.Gems.Value;
+        BigDouble gemShortfall = new BigDouble((double)price) - game.Player.Gems.Value;
         IAPItem pack = null;
 
         foreach (KeyValuePair<string, IAPItem> pair in IAPService.Items)
@@ -1114,7 +1114,7 @@ public class UIManager : MonoBehaviour
             {
                 BigDouble packAmount = pack.Reward.Amount;
                 BigDouble pairAmount = pair.Value.Reward.Amount;
-                if (pairAmount < packAmount && pairAmount > GemAmount) pack = pair.Value;
+                if (pairAmount < packAmount && pairAmount > gemShortfall) pack = pair.Value;
             }
         }
 

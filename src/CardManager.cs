@@ -191,12 +191,12 @@ public class CardManager : MonoBehaviour
     public GameObject ChangeMasks(GameObject maskObject, CardLevel level, string pieceType)
     {
         GameObject masks = SetAsOnlyChild(maskObject, ToGridName(level));
-        string binPiecename = "FarmMastery/Pieces/piece" + pieceType + level;
+        string pieceName = "FarmMastery/Pieces/piece" + pieceType + level;
 
         for (int i = 0; i < masks.transform.childCount; i++)
         {
             Transform mask = masks.transform.GetChild(i);
-            SetAsOnlyChild(mask.gameObject, binPiecename);
+            SetAsOnlyChild(mask.gameObject, pieceName);
         }
 
         return masks;

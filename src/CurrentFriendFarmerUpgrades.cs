@@ -12,10 +12,10 @@ public class CurrentFriendFarmerUpgrades {
     public CurrentFriendFarmerUpgrades(GameService g, ReactiveCollection<string> friendFarmers, string plotName) {
         ffs = friendFarmers;
         game = g;
-        currentProfitBonusMultiplier = additiveMultipliergeByType();
+        currentProfitBonusMultiplier = additiveMultiplierByType();
     }
 
-    private ReactiveProperty<float> additiveMultipliergeByType() {
+    private ReactiveProperty<float> additiveMultiplierByType() {
         // Recomputed only when the count changes, starting with the current count. IDs the player
         // doesn't have in FriendFarmers are skipped; an empty list gives 1. Example: 0.5 and 0.25
         // give 1.75.

@@ -48,8 +48,8 @@ public class DailyLoginBonusItem : MonoBehaviour
 
         // Steps still needed to reach this tile. If more remain than days left in the month, the
         // tile cannot be reached this month.
-        var abc = Day - player.DailyLoginStep.Value - nextDay;
-        Unavailable = abc > (daysLeft);
+        var stepsNeeded = Day - player.DailyLoginStep.Value - nextDay;
+        Unavailable = stepsNeeded > (daysLeft);
 
         this.RewardText.text = this.getRewardText(Item.Reward.Amount);
 		try

@@ -155,8 +155,8 @@ public class DailyLoginUIManager : MonoBehaviour {
 			double MinFromLastFetch;
 			// Elapsed time is measured in ticks against the last fetch; 15 minutes gives 15 > 10
 			// and triggers a refresh.
-			TimeSpan FromSeverTimeToNow = new TimeSpan (timeService.NowUTC ().Ticks - daily.LastFetchedTimeTics);
-			MinFromLastFetch = FromSeverTimeToNow.TotalMinutes;
+			TimeSpan FromServerTimeToNow = new TimeSpan (timeService.NowUTC ().Ticks - daily.LastFetchedTimeTics);
+			MinFromLastFetch = FromServerTimeToNow.TotalMinutes;
 			if(MinFromLastFetch > 10)
 			{
 				daily.UpdateTimeFromServer ();

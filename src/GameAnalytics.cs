@@ -330,7 +330,7 @@ public class GameAnalytics : IInitializable
 		);
 
 		XPromoPlugin.XPromoActions
-			.Subscribe(XPromoAction => analytics.trackEvent("X_Promo_Action", XPromoAction.asDictionary()))
+			.Subscribe(xPromoAction => analytics.trackEvent("X_Promo_Action", xPromoAction.asDictionary()))
 			.AddTo(root);
 
 		// Adds the lifetime gift counters to the event's dictionary in place. Dictionary.Add

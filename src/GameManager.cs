@@ -47,11 +47,11 @@ public class GameManager : MonoBehaviour
         Application.targetFrameRate = 60;
 
         Vector3 cameraPosition = new Vector3(-4, 0, 4);
-        float gridPartOfScreenHeigth = 0.49f;
+        float gridPartOfScreenHeight = 0.49f;
         // Orthographic size grows as the screen gets narrower. The magnitude of (-4,0,4) is about
         // 5.66, so with 0.49 the numerator is about 5.6. On a 9:16 portrait screen (aspect 0.5625)
         // that gives a size of about 9.96.
-        Camera.main.orthographicSize = (0.5f + gridPartOfScreenHeigth) * cameraPosition.magnitude / ((float)Screen.width / (float)Screen.height);
+        Camera.main.orthographicSize = (0.5f + gridPartOfScreenHeight) * cameraPosition.magnitude / ((float)Screen.width / (float)Screen.height);
 
         game.OnLoad();
 

@@ -27,9 +27,9 @@ public class GlobalAnalyticsParameters : GameAnalyticsParameters
         p.Add("Cumulative_Seeds", Mathf.Max(player.CumulativePrestigePoints.exponent, 0).ToString());
         // LastSessionStart is read as raw ticks, so it must use the same tick base as NowUTC for
         // the session length to be right.
-        TimeSpan ttp = new TimeSpan(timeService.NowUTC().Ticks - player.LastSessionStart.Value);
+        TimeSpan sessionLength = new TimeSpan(timeService.NowUTC().Ticks - player.LastSessionStart.Value);
         // Truncates toward zero, so 90 seconds gives 1 minute.
-        int timeInSession = (int)ttp.TotalMinutes;
+        int timeInSession = (int)sessionLength.TotalMinutes;
         var minutesInLifetime = player.MinutesInGame + timeInSession;
         p.Add("Minutes_In_Lifetime", minutesInLifetime.ToString());
         p.Add("Minutes_In_Session", timeInSession.ToString());

@@ -50,10 +50,10 @@ public class PlayerDataFactory : IFactory<PlayerData>
       playerData.InUtcTime = true;
 
       //workaround for ad timers
-      foreach (AdHistory herz in playerData.AdsWatched)
+      foreach (AdHistory history in playerData.AdsWatched)
       {
         // Every ad timer is set to 25 hours ago, which puts it outside any daily window.
-        herz.time = new DateTime(timeService.NowUTC().Ticks)
+        history.time = new DateTime(timeService.NowUTC().Ticks)
           .Subtract(TimeSpan.FromHours(25))
           .Ticks;
       }

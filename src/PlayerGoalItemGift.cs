@@ -12,8 +12,8 @@ public class PlayerGoalItemGift : PlayerGoalItem
         this.State = state;
         BindGoalLong();
         // Any Action other than Open tracks sent gifts.
-        GiftGoal b = (GiftGoal)Data.Goal;
-        if (b.Action == GiftAction.Open)
+        GiftGoal giftGoal = (GiftGoal)Data.Goal;
+        if (giftGoal.Action == GiftAction.Open)
         {
             // Each emission counts as one gift; the first is skipped, so a value present when
             // subscribing does not count.

@@ -11,11 +11,11 @@ public class PlayerGoalItemUpgrade : PlayerGoalItem
         this.Data = data;
         this.State = state;
         BindGoalLong();
-        UpgradeGoal b = (UpgradeGoal)Data.Goal;
+        UpgradeGoal upgradeGoal = (UpgradeGoal)Data.Goal;
 
         // Coin and Seed goals count items added to their upgrade lists; other currencies besides
         // Gem are not tracked.
-        if (b.UpgradeCurrency == CurrencyType.Coin)
+        if (upgradeGoal.UpgradeCurrency == CurrencyType.Coin)
         {
             game.Player.CashUpgradeItems
                 .ObserveAdd()
@@ -23,7 +23,7 @@ public class PlayerGoalItemUpgrade : PlayerGoalItem
                 .Subscribe(_ => ProgressCurrentAmount(1))
                 .AddTo(root);
         }
-        else if (b.UpgradeCurrency == CurrencyType.Seed)
+        else if (upgradeGoal.UpgradeCurrency == CurrencyType.Seed)
         {
             game.Player.SeedUpgradeItems
                 .ObserveAdd()
@@ -31,7 +31,7 @@ public class PlayerGoalItemUpgrade : PlayerGoalItem
                 .Subscribe(_ => ProgressCurrentAmount(1))
                 .AddTo(root);
         }
-        else if (b.UpgradeCurrency == CurrencyType.Gem)
+        else if (upgradeGoal.UpgradeCurrency == CurrencyType.Gem)
         {
             // Each gem shop reward and each unique piece from a box counts once.
             rewards.RewardGiven

@@ -23,7 +23,7 @@ public class PlotManager : MonoBehaviour
     public PlotState State { get; private set; }
 
     private ReactiveProperty<int> m_harvestingState = new ReactiveProperty<int>();
-    private int m_harvestinSteps = 5;
+    private int m_harvestingSteps = 5;
     public ReactiveProperty<bool> Harvesting = new ReactiveProperty<bool>();
     public DynamicClip m_unlockPlotSFX;
 
@@ -279,7 +279,7 @@ public class PlotManager : MonoBehaviour
         .AddTo(this);
 
         m_harvestingState
-        .Where(state => state > 0 && state < m_harvestinSteps)
+        .Where(state => state > 0 && state < m_harvestingSteps)
         .Subscribe(_ => {
             SlerpToTractor();
         })
@@ -551,7 +551,7 @@ public class PlotManager : MonoBehaviour
     {
         Harvesting.Value = true;
         // Starts the countdown of presses required, at 5 steps.
-        m_harvestingState.Value = m_harvestinSteps;
+        m_harvestingState.Value = m_harvestingSteps;
     }
 
     public void AddToProduction(float amount)

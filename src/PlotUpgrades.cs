@@ -9,18 +9,18 @@ public class PlotUpgrades {
 	/// plot with Economy ID n uses column 2n as its presence check; its price and booster are read
 	/// from columns 2n-1 and 2n.
 	/// </summary>
-	public static Dictionary<string, List<UpgradeItem>> parse(PlotDatas PlotDatas) {
+	public static Dictionary<string, List<UpgradeItem>> parse(PlotDatas plotDatas) {
 		IEnumerable<string[]> parsed = TSVParser.parser.parseResource("upgrades");
 		// Only the non-empty header names, after the first column.
 		string[] upgradeNames = parsed.First().Skip(1).Where(n => n.Trim() != string.Empty).ToArray();
 		IEnumerable<string[]> upgradePriceRows = parsed.Skip(2);
 		Dictionary<string, List<UpgradeItem>> plotUpgradePrices = new Dictionary<string, List<UpgradeItem>>();
-		foreach (var entry in PlotDatas.NameToData) {
+		foreach (var entry in plotDatas.NameToData) {
 			int i = int.Parse(entry.Value.Economy.ID);
 			// A row counts for this plot only where column 2n isn't empty. Example: ID 2 checks
 			// column 4 and reads the price from 3 and the booster from 4.
-			var upgradies = upgradePriceRows.Where(line => line[i * 2] != string.Empty).Select(line => toUpgradeItem(entry.Key, line, (i - 1))).ToList();
-			plotUpgradePrices.Add(entry.Key, upgradies);
+			var upgrades = upgradePriceRows.Where(line => line[i * 2] != string.Empty).Select(line => toUpgradeItem(entry.Key, line, (i - 1))).ToList();
+			plotUpgradePrices.Add(entry.Key, upgrades);
 		}
 		return plotUpgradePrices;
 	}
@@ -29,7 +29,7 @@ public class PlotUpgrades {
 		// booster.
 		return new UpgradeItem(name + "_" + line[0], Big.BigDouble.Parse(line[i * 2 + 1]), Booster.parseBooster(line[i * 2 + 2], BoosterCurrency.currencyCash));
 	}
-	public static List<UpgradeItem> parseAll(PlotDatas PlotDatas) {
-		return parse(PlotDatas).Values.SelectMany(levels => levels).ToList();
+	public static List<UpgradeItem> parseAll(PlotDatas plotDatas) {
+		return parse(plotDatas).Values.SelectMany(levels => levels).ToList();
 	}
 }

@@ -14,13 +14,13 @@ public class RenderToTexture : MonoBehaviour {
 		ContentNode.gameObject.SetActive(true);
 		// Each call allocates a new 142x142 texture with a 16-bit depth buffer, and the caller
 		// owns it.
-		RenderTexture mTexture = new RenderTexture(ImageSize, ImageSize, 16);
-		m_imageCamera.targetTexture = mTexture;
+		RenderTexture texture = new RenderTexture(ImageSize, ImageSize, 16);
+		m_imageCamera.targetTexture = texture;
 		m_imageCamera.Render();
 		// The target is cleared so later renders from this camera don't draw into the returned
 		// texture.
 		m_imageCamera.targetTexture = null;
 		ContentNode.gameObject.SetActive(false);
-		return mTexture;
+		return texture;
 	}
 }

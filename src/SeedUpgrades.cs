@@ -49,7 +49,7 @@ public class SeedUpgrades
 		IEnumerable<string[]> contents = TSVParser.parser.parseResource("seedUpgrades");
 		// Row 0 holds building names, and each building takes two columns, price then booster.
 		// Rows from index 2 onward are data.
-		string[] m_buildingNames = contents.First().Skip(1).Where(n => n.Trim() != string.Empty).ToArray();
+		string[] buildingNames = contents.First().Skip(1).Where(n => n.Trim() != string.Empty).ToArray();
 
 		IEnumerable<string[]> usableLines = contents.Skip(2);
 		List<UpgradeItem> list = new List<UpgradeItem>();

@@ -724,7 +724,7 @@ public class TutorialManager : MonoBehaviour
         var playerGoalNot8 = game.Player.PlayerGoalStep.Where(step => step != 8).Select(_ => false);
         var menuOpen = game.Player.PlayerGoalStep
             .Where(step => step == 8)
-            .SelectMany(_ => game.UI.MenuOpen.CombineLatest(game.UI.DailyLoginMenuOpen, (c, b) => c ? true : b).TakeUntil(playerGoalNot8));
+            .SelectMany(_ => game.UI.MenuOpen.CombineLatest(game.UI.DailyLoginMenuOpen, (menu, dailyLogin) => menu ? true : dailyLogin).TakeUntil(playerGoalNot8));
         var showFingerOnToggle = menuOpen.Select(shouldHide => Observable.Return(!shouldHide).Delay(TimeSpan.FromSeconds(!shouldHide ? 1.0f : 0f))).Switch();
 
         menuOpen.Where(open => open).Select(_ => false).Merge(showFingerOnToggle).DistinctUntilChanged().TakeUntil(playerGoalNot8).Concat(Observable.Return(false)).Subscribe(show =>
@@ -848,7 +848,7 @@ public class TutorialManager : MonoBehaviour
         FingerAnimator.SetTrigger("RemoveFinger");
     }
 
-    void ShowFinger(Vector3 location, Quaternion rot, string dgbMsg)
+    void ShowFinger(Vector3 location, Quaternion rot, string dbgMsg)
     {
         m_showingFinger.Value = true;
         TutorialFinger.transform.rotation = rot;

@@ -551,13 +551,13 @@ public class UIManager : MonoBehaviour
 		game.Player.RainTimer.Select(timer => formatSeconds(timer)).DistinctUntilChanged().SubscribeToText(RainCountdownMenu).AddTo(this);
 		game.Player.RainTimer.Select(timer => formatSeconds(timer)).DistinctUntilChanged().SubscribeToText(RainCountdownSuccess).AddTo(this);
 
-        var bonexText = RainBonusMultiplier.GetComponent<Text>();
+        var bonusText = RainBonusMultiplier.GetComponent<Text>();
         // The shown multiplier is the settings base times the durable multiplier, for example 2 ×
         // 1.5 giving "3X".
         game.Player.DurableCloudBonusMultiplier
 		.Select(durableMultiplier => game.settings.RainBonusX * durableMultiplier)
 		.Select(multiplier => multiplier + "X")
-		.SubscribeToText(bonexText)
+		.SubscribeToText(bonusText)
 		.AddTo(this);
 
         game.Player.DurableCloudBonusMultiplier

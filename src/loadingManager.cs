@@ -73,7 +73,7 @@ public class loadingManager : MonoBehaviour {
 		}else{
 			// Retries on resume, and only if services are now found. Take(1) keeps TryLoad from
 			// running twice.
-			Observable.Where(Observable.EveryApplicationPause(), (P) => !P && CheckForGooglePlayServices()).Take(1).Subscribe((_)=>{TryLoad();}).AddTo(this);
+			Observable.Where(Observable.EveryApplicationPause(), (paused) => !paused && CheckForGooglePlayServices()).Take(1).Subscribe((_)=>{TryLoad();}).AddTo(this);
 		}
 	}
 
